@@ -1,0 +1,9 @@
+using TorleTor.Properties;
+
+namespace TorleTor
+{
+    public class CardReader : Reader
+    {
+       
+    }
+}

@@ -1,0 +1,6 @@
+namespace TorleTor
+{
+    public class CardReaderRecord : Record
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace TorleTor
+{
+    public class GuardRecord : Record
+    {
+    }
+
+
+
+
+}

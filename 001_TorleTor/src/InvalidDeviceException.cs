@@ -1,0 +1,11 @@
+using System;
+
+namespace TorleTor
+{
+    /// <summary>
+    /// Summary description for InvalidDeviceException.
+    /// </summary>
+    public class InvalidDeviceException : Exception
+    {
+    }
+}

@@ -1,0 +1,68 @@
+namespace TorleTor
+{
+    public class StatusData
+    {
+        private int _lastKeyNo;
+        public int LastKeyNo
+        {
+            get { return _lastKeyNo; }
+            set { _lastKeyNo = value; }
+        }
+
+        private int _recordCount;
+        public int RecordCount
+        {
+            get { return _recordCount; }
+            set { _recordCount = value; }
+        }
+
+        private bool _isOpen;
+        public bool IsOpen
+        {
+            get { return _isOpen; }
+            set { _isOpen = value; }
+        }
+
+        private bool _hasRelayBoard;
+        public bool HasRelayBoard
+        {
+            get { return _hasRelayBoard; }
+            set { _hasRelayBoard = value; }
+        }
+
+        private bool _hasDoorSensor;
+        public bool HasDoorSensor
+        {
+            get { return _hasDoorSensor; }
+            set { _hasDoorSensor = value; }
+        }
+
+        private bool _hasAcknowledge;
+        public bool HasAcknowledge
+        {
+            get { return _hasAcknowledge; }
+            set { _hasAcknowledge = value; }
+        }
+
+        public StatusData(int lastKeyNo, int recordCount, bool isOpen, bool hasRelayBoard, bool hasDoorSensor, bool hasAcknowledge)
+        {
+            _lastKeyNo = lastKeyNo;
+            _recordCount = recordCount;
+            _isOpen = isOpen;
+            _hasRelayBoard = hasRelayBoard;
+            _hasDoorSensor = hasDoorSensor;
+            _hasAcknowledge = hasAcknowledge;
+        }
+
+        public StatusData()
+        { }
+
+        public void SetStatusData(int strStatusData)
+        {
+            HasRelayBoard = ((strStatusData & 1) == 0);
+            HasDoorSensor = ((strStatusData & 2) == 0);
+            HasAcknowledge = ((strStatusData & 4) == 0);
+        }
+
+    }
+}
