@@ -124,7 +124,7 @@ namespace TorleTor
                     Day = Convert.ToInt16(data.Substring(13 + yearOffset, 2));
                     H = Convert.ToInt16(data.Substring(15 + yearOffset, 2));
                     M = Convert.ToInt16(data.Substring(17 + yearOffset, 2));
-                    if (clockDateType == DateType.Sholar)
+                    if (clockDateType == DateType.Solar)
                     {
                         PersianCalendar pc = new System.Globalization.PersianCalendar();
                         if (needToConvert)

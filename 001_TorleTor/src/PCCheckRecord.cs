@@ -90,7 +90,7 @@ namespace TorleTor
                         int h = Convert.ToInt16(a[i].Substring(17, 2));
                         int n = Convert.ToInt16(a[i].Substring(19, 2));
 
-                        if (clockDateType.Equals(DateType.Persian))
+                        if (clockDateType.Equals(DateType.Solar))
                         {
                             PersianCalendar pc = new PersianCalendar();
                             int Month = pc.GetMonth(clockDateTime);

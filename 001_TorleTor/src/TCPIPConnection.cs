@@ -126,7 +126,7 @@ namespace TorleTor
         /// </summary>
         private Socket ConnectSocket()
         {
-            var newSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            var newSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
             try
             {
                 newSocket.Connect(_host, _port);
@@ -147,7 +147,7 @@ namespace TorleTor
                 foreach (IPAddress address in ipHostInfo.AddressList)
                 {
                     var remoteEP = new IPEndPoint(address, _port);
-                    var tempSocket = new Socket(remoteEP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                    var tempSocket = new Socket(remoteEP.AddressFamily, SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
                     tempSocket.Connect(remoteEP);
 
                     if (tempSocket.Connected)

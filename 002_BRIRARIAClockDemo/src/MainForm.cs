@@ -151,7 +151,7 @@ namespace BRIRARIAClockDemo
 
                 try
                 {
-                    ClockRecord record = _clock.GetRecord();
+                    ClockRecord record = (ClockRecord)_clock.GetRecord();
                     recordsListBox.Items.Add(record.ToString());
                     _clock.NextRecord();
                 }
@@ -524,7 +524,8 @@ namespace BRIRARIAClockDemo
             weekReserveDataList.Add(personReserveData);
             if (!_restaurantClock.SendWeekReserveList(weekReserveDataList))
                 MessageBox.Show("SendWeekReserveList Error : ");
-            MessageBox.Show("SendWeekReserveList completed successfully");
+            else
+                MessageBox.Show("SendWeekReserveList completed successfully");
         }
 
         private void btnUsePcChecking_Click(object sender, EventArgs e)
