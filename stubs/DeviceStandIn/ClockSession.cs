@@ -1,0 +1,124 @@
+// A stand-in for the clock hardware: one host connection to the clock, taking apart the RS232 and
+// RS485 framings the library encodes.
+using System;
+using System.Collections.Generic;
+using System.Net.Sockets;
+using System.Text;
+
+namespace DeviceStandIn
+{
+    public class ClockSession
+    {
+        private readonly ClockStandIn _clock;
+        private readonly Socket _socket;
+        private readonly List<byte> _in = new List<byte>();
+
+        public bool WaitsForTime;
+        public bool RawList;
+
+        public ClockSession(ClockStandIn clock, Socket socket)
+        {
+            _clock = clock;
+            _socket = socket;
+        }
+
+        public void Send(byte[] data)
+        {
+            try
+            {
+                _socket.Send(data);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public void Run()
+        {
+            Action<byte[]> push = Send;
+            _clock.Attach(push);
+            var buffer = new byte[4096];
+            try
+            {
+                int n;
+                while ((n = _socket.Receive(buffer)) > 0)
+                {
+                    for (int i = 0; i < n; i++) _in.Add(buffer[i]);
+                    while (Next()) { }
+                }
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                _clock.Detach(push);
+                _socket.Close();
+            }
+        }
+
+        private void Take(int count)
+        {
+            _in.RemoveRange(0, count);
+        }
+
+        /// <summary>Takes one command off the input and answers it; false when it is not complete.</summary>
+        private bool Next()
+        {
+            while (_in.Count > 0 && _in[0] == 0 && !RawList) _in.RemoveAt(0);
+            if (_in.Count == 0) return false;
+
+            if (RawList)
+            {
+                if (_in[0] == 0x1A)
+                {
+                    Take(1);
+                    RawList = false;
+                    return true;
+                }
+                int end = _in.IndexOf((byte)';');
+                if (end < 0) return false;
+                string block = Terminal.Cp1252.GetString(_in.GetRange(0, end).ToArray());
+                Take(end + 1);
+                Send(_clock.ListBlock(block));
+                return true;
+            }
+
+            byte b0 = _in[0];
+            if (_in.Count > 1 && b0 < 0x80 && _in[1] == (0x40 | b0))
+            {
+                // RS485: address, 0x40|address, 6-bit characters, checksum (11xxxxxx).
+                int end = _in.FindIndex(2, b => (b & 0xC0) == 0xC0);
+                if (end < 0) return false;
+                var sb = new StringBuilder();
+                for (int i = 2; i < end; i++) sb.Append((char)((_in[i] & 0x3F) + 0x20));
+                Take(end + 1);
+                int address = int.Parse(b0.ToString("X"));
+                if (address != _clock.Address) return true;
+                string cmd = sb.ToString().TrimEnd('^');
+                Reply(cmd, true);
+                return true;
+            }
+            if (b0 < 0x20)
+            {
+                // RS232: one letter as one byte.
+                Take(1);
+                Reply(((char)(b0 + 0x40)).ToString(), false);
+                return true;
+            }
+            // RS232: text ending in CR (0x14 after a T command).
+            int stop = _in.FindIndex(b => b == 0x0D || b == 0x14);
+            if (stop < 0) return false;
+            string text = Terminal.Cp1252.GetString(_in.GetRange(0, stop).ToArray());
+            Take(stop + 1);
+            Reply(text, false);
+            return true;
+        }
+
+        private void Reply(string cmd, bool rs485)
+        {
+            byte[] reply = _clock.Handle(cmd, rs485, this);
+            if (reply != null) Send(reply);
+        }
+    }
+}

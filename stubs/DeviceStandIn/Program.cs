@@ -1,0 +1,80 @@
+// A stand-in for the hardware the library drives (no device exists on these machines):
+//   DeviceStandIn.exe clock [--address 127.0.0.1] [--port 1001] [--trt 1] [--records FILE] [--solar]
+// plays a clock on TCP and the Tibbo DS module in front of it on UDP port 32767 of the same address.
+// Console lines: "card N" presents a card to the clock; "quit" ends.
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace DeviceStandIn
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            Console.OutputEncoding = new UTF8Encoding(false);
+            var options = new Dictionary<string, string>();
+            for (int i = 1; i < args.Length; i++)
+            {
+                if (!args[i].StartsWith("--")) continue;
+                bool flag = i + 1 >= args.Length || args[i + 1].StartsWith("--");
+                options[args[i].Substring(2)] = flag ? "" : args[++i];
+            }
+            if (args.Length == 0 || args[0] != "clock")
+            {
+                Console.Error.WriteLine("usage: DeviceStandIn.exe clock [--address A] [--port P] [--trt N] [--records FILE] [--solar]");
+                return 2;
+            }
+
+            string value;
+            IPAddress address = IPAddress.Parse(options.TryGetValue("address", out value) ? value : "127.0.0.1");
+            int port = options.TryGetValue("port", out value) ? int.Parse(value) : 1001;
+            var clock = new ClockStandIn { Solar = options.ContainsKey("solar") };
+            if (options.TryGetValue("trt", out value)) clock.Address = int.Parse(value);
+            if (options.TryGetValue("records", out value)) clock.LoadRecords(value);
+            ServeClock(clock, address, port);
+            Console.WriteLine("clock at " + address + ":" + port + " (RS485 address " + clock.Address + "), " +
+                              clock.Memory.Count + " records; module on UDP " + address + ":32767");
+
+            string line;
+            while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+            {
+                string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                long card;
+                if (words.Length == 2 && words[0] == "card" && long.TryParse(words[1], out card))
+                    clock.PresentCard(card);
+                else if (words.Length > 0)
+                    Console.WriteLine("commands: card N, quit");
+            }
+            if (line == null) Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+
+        /// <summary>Serves the clock on TCP and its network module on UDP; returns the module.</summary>
+        public static TibboStandIn ServeClock(ClockStandIn clock, IPAddress address, int port)
+        {
+            var listener = new TcpListener(address, port);
+            listener.Start();
+            var module = new TibboStandIn(address, port);
+            Background(module.Run);
+            Background(() =>
+            {
+                while (true)
+                {
+                    Socket socket = listener.AcceptSocket();
+                    socket.NoDelay = true;
+                    Background(new ClockSession(clock, socket).Run);
+                }
+            });
+            return module;
+        }
+
+        private static void Background(ThreadStart start)
+        {
+            new Thread(start) { IsBackground = true }.Start();
+        }
+    }
+}

@@ -1,0 +1,78 @@
+// A stand-in for the Tibbo DS network module in front of a device: no such module exists on these
+// machines. It answers the UDP commands of port 32767 from its state in memory.
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+
+namespace DeviceStandIn
+{
+    public class TibboStandIn
+    {
+        public readonly object Sync = new object();
+        public string Mac = "0.36.119.80.35.217";
+        public int DataPort;
+        public string Owner = "owner";
+        public string DeviceName = "DS01";
+        public string Password = "";
+        public readonly Dictionary<string, string> Settings = new Dictionary<string, string> { { "SBR", "3" } };
+        public int Resets;
+        private readonly UdpClient _udp;
+
+        public TibboStandIn(IPAddress address, int dataPort)
+        {
+            DataPort = dataPort;
+            _udp = new UdpClient(new IPEndPoint(address, 32767));
+        }
+
+        public void Run()
+        {
+            while (true)
+            {
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                byte[] data;
+                try
+                {
+                    data = _udp.Receive(ref from);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                string reply = Handle(Terminal.Cp1252.GetString(data));
+                if (reply != null)
+                {
+                    byte[] bytes = Terminal.Cp1252.GetBytes(reply);
+                    _udp.Send(bytes, bytes.Length, from);
+                }
+            }
+        }
+
+        public string Handle(string cmd)
+        {
+            lock (Sync)
+            {
+                if (cmd == "X") return "A" + Mac + "/" + DataPort + "/*S*MC/**/" + Owner + "/" + DeviceName;
+                if (cmd.StartsWith("L")) return cmd.Substring(1) == Password ? "A" : "D";
+                if (cmd == "O") return "A";
+                if (cmd == "GBR") return "A" + Settings["SBR"];
+                if (cmd == "E")
+                {
+                    Resets++;
+                    return null;
+                }
+                if (cmd.StartsWith("SPW"))
+                {
+                    Password = cmd.Substring(3);
+                    return "A";
+                }
+                if (cmd.Length > 3 && cmd[0] == 'S')
+                {
+                    Settings[cmd.Substring(0, 3)] = cmd.Substring(3);
+                    return "A";
+                }
+                return "C";
+            }
+        }
+    }
+}

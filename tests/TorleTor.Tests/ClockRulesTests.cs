@@ -1,0 +1,62 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using DeviceStandIn;
+using TorleTor;
+using Xunit;
+
+namespace TorleTor.Tests
+{
+    /// <summary>The rules the clock's jobs rest on: record years, bad records, refused replies.</summary>
+    public class ClockRulesTests
+    {
+        private static string Record(string x)
+        {
+            return Terminal.Cp1252.GetString(Terminal.R(x));
+        }
+
+        [Fact]
+        public void ShortRecordTakesTheClockYearOrTheOneBeforeAcrossNewYear()
+        {
+            string december = Record("00001234122017001302B");
+
+            Assert.Equal(new DateTime(2023, 12, 20, 17, 0, 0), ClockRecord.Parse(december, new DateTime(2024, 1, 5), DateType.Christ, false).DateTime);
+            Assert.Equal(new DateTime(2024, 12, 20, 17, 0, 0), ClockRecord.Parse(december, new DateTime(2024, 12, 25), DateType.Christ, false).DateTime);
+            // Solar: month 12 (Esfand) read in month 1 (Farvardin) 1403 belongs to 1402.
+            Assert.Equal(new DateTime(2024, 3, 10, 17, 0, 0), ClockRecord.Parse(december, new DateTime(2024, 3, 25), DateType.Solar, false).DateTime);
+        }
+
+        [Fact]
+        public void BadRecordsThrowAndTheThirdBadReadReleasesTheRecord()
+        {
+            Assert.Throws<InvalidRecordException>(() => ClockRecord.Parse(Record("00001234031508300403A").Replace('A', 'B')));
+            Assert.Throws<InvalidDataInRecordException>(() => ClockRecord.Parse(Record("00001234131508300403A")));
+
+            string ip;
+            Devices.Clock(out ip, "9999 13 15 08 30 00 00 A", "1234 03 15 08 30 04 03 A");
+            var clock = new Clock(Devices.Tcp(ip), ProtocolType.RS485, 1, ProtocolType.Suprema);
+            for (int i = 0; i < 3; i++)
+                Assert.Throws<InvalidDataInRecordException>(() => clock.GetRecord());
+            Assert.Equal(1234, clock.GetRecord().ID);
+        }
+
+        [Fact]
+        public void DayMealsAreRefusedWhenTheClockAnswersOtherwise()
+        {
+            string ip = Devices.NextAddress();
+            var listener = new TcpListener(IPAddress.Parse(ip), 1001);
+            listener.Start();
+            new Thread(() =>
+            {
+                Socket socket = listener.AcceptSocket();
+                var buffer = new byte[256];
+                while (socket.Receive(buffer) > 0) socket.Send(Terminal.F("ERR"));
+            }) { IsBackground = true }.Start();
+            var clock = new RestaurantClock(Devices.Tcp(ip), ProtocolType.RS485, 1, ProtocolType.Suprema);
+
+            Assert.False(clock.SendDayMealsData(new RestaurantDayMealsData("A", DayOfWeek.Monday)));
+        }
+    }
+}
