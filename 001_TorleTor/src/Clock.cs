@@ -87,6 +87,7 @@ namespace TorleTor
             while (!this.IsEmpty())
             {
                 yield return this.GetRecord();
+                this.NextRecord();
             }
         }
 
@@ -666,6 +667,10 @@ namespace TorleTor
                 }
             }
 
+            if (buffer.Length > 0 && !this.SendValidCardsBuffer(buffer))
+            {
+                return false;
+            }
             if (!this._connection.SendCommandWithoutEncoding('\x001a'.ToString()))
             {
                 return false;
@@ -1296,10 +1301,6 @@ namespace TorleTor
         public string GetSetupPassword()
         {
             string res = this.ReadParameter("RPSW");
-            if (res.StartsWith("") && RS485.IsValidPacket(res.Substring(3, (res.Length - 3))))
-            {
-                res = res.Substring(3, (res.Length - 4));
-            }
             if ((res == "0"))
             {
                 return string.Empty;

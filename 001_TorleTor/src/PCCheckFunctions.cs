@@ -237,7 +237,7 @@ namespace TorleTor
                 }
                 else
                 {
-                    repalceValue += ((byte)chCharacter).ToString("x").Substring(0, 2);
+                    repalceValue += ((byte)chCharacter).ToString("x2");
                 }
             }
             return repalceValue;

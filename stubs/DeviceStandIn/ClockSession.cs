@@ -15,6 +15,7 @@ namespace DeviceStandIn
 
         public bool WaitsForTime;
         public bool RawList;
+        public bool RawMessage;
 
         public ClockSession(ClockStandIn clock, Socket socket)
         {
@@ -68,6 +69,23 @@ namespace DeviceStandIn
             while (_in.Count > 0 && _in[0] == 0 && !RawList) _in.RemoveAt(0);
             if (_in.Count == 0) return false;
 
+            if (RawMessage)
+            {
+                if (_in[0] == 0x1A)
+                {
+                    Take(1);
+                    RawMessage = false;
+                    Send(new[] { (byte)'F' });
+                    return true;
+                }
+                int end = _in.IndexOf((byte)';');
+                if (end < 0) return false;
+                string block = Terminal.Cp1252.GetString(_in.GetRange(0, end).ToArray());
+                Take(end + 1);
+                Send(_clock.MessageBlock(block));
+                return true;
+            }
+
             if (RawList)
             {
                 if (_in[0] == 0x1A)
@@ -117,6 +135,7 @@ namespace DeviceStandIn
 
         private void Reply(string cmd, bool rs485)
         {
+            if (!_clock.LinkUp) return;
             byte[] reply = _clock.Handle(cmd, rs485, this);
             if (reply != null) Send(reply);
         }

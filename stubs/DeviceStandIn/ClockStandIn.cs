@@ -16,12 +16,30 @@ namespace DeviceStandIn
         public readonly object Sync = new object();
         public TextWriter Out = Console.Out;
 
-        public int Address = 1;
         public string Model = "TA100";
         public string Firmware = "V: 2.80";
         public string Serial = "10203040";
-        public bool Solar;
         private TimeSpan _offset;
+
+        /// <summary>The network module in front of the clock: data pass only at the clock's own baud rate.</summary>
+        public TibboStandIn Module;
+
+        public int Address
+        {
+            get { return int.Parse(Settings["RADR"]); }
+            set { Settings["RADR"] = value.ToString("00"); }
+        }
+
+        public bool Solar
+        {
+            get { return Settings["RCAL"] == "SOLAR"; }
+            set { Settings["RCAL"] = value ? "SOLAR" : "CHRIST"; }
+        }
+
+        public bool LinkUp
+        {
+            get { return Module == null || Module.BaudRate.ToString() == Settings["RBDR"]; }
+        }
 
         /// <summary>Every record the clock has written; ReadPointer is the oldest one not released.</summary>
         public readonly List<string> Memory = new List<string>();
@@ -36,6 +54,43 @@ namespace DeviceStandIn
             { "RVER", "ENABLE" }, { "RSTB", "05" }, { "RPFS", "NO" }, { "RRSV", "NORMAL" }, { "RP1F", "YES" },
             { "RFSN", "DISABLE" }, { "RBDR", "9600" }, { "RPTL", "RS485" }, { "RADR", "01" },
         };
+
+        // A write command, the read command that gives it back and the answer, then pairs of the
+        // value written and the value read back (other values are kept as written).
+        private static readonly string[][] Writes =
+        {
+            new[] { "WLNG", "RLNG", "LNG OK", "PE", "PERSIAN", "EN", "ENGLISH", "AR", "ARABIC" },
+            new[] { "WCAL", "RCAL", "CALENDAR OK", "SO", "SOLAR", "CH", "CHRIST" },
+            new[] { "WDLS", "RDLS", "DLS OK", "Y", "ENABLE", "N", "DISABLE" },
+            new[] { "WRCK", "RRCK", "RPT OK", "Y", "ENABLE", "N", "DISABLE", "00", "DISABLE" },
+            new[] { "WVCK", "RVCK", "VAL OK", "Y", "YES", "N", "NO" },
+            new[] { "WPCF", "RPCF", "PCFAIL OK", "R", "ANYWAY", "I", "INHIBIT", "O", "ONLINE" },
+            new[] { "WPXR", "RPXR", "PXRID OK", "35", "ID35", "6H", "ID6H", "8D", "ID8" },
+            new[] { "WPSW", "RPSW", "PASS OK", "000000", "0" },
+            new[] { "WIDN", "RIDN", "IDN OK", "Y", "ENABLE", "N", "DISABLE" },
+            new[] { "WVER", "RVER", "VER OK", "Y", "ENABLE", "N", "DISABLE" },
+            new[] { "WFSN", "RFSN", "FREES OK", "Y", "ENABLE", "N", "DISABLE" },
+            new[] { "WSTB", "RSTB", "STB OK" },
+            new[] { "WPFS", "RPFS", "PFS OK", "Y", "YES", "N", "NO" },
+            new[] { "WRSV", "RRSV", "RESERVE OK", "Y", "RESERVE", "N", "NORMAL" },
+            new[] { "WP1F", "RP1F", "PR1FISH OK", "Y", "YES", "N", "NO" },
+            new[] { "WBDR", "RBDR", "BAUD OK", "240", "2400", "480", "4800", "960", "9600", "192", "19200", "576", "57600" },
+            new[] { "WPTL", "RPTL", "INF OK", "485", "RS485", "232", "RS232" },
+            new[] { "WADR", "RADR", "ADR OK" },
+        };
+
+        /// <summary>Alarms, reader and in/out ranges it was sent, by name.</summary>
+        public readonly Dictionary<string, string> Schedules = new Dictionary<string, string>();
+
+        /// <summary>Each card's special message.</summary>
+        public readonly Dictionary<long, string> Messages = new Dictionary<long, string>();
+
+        /// <summary>The photo of a record, by its place in Memory.</summary>
+        public readonly Dictionary<int, byte[]> Images = new Dictionary<int, byte[]>();
+
+        private readonly List<string> _alarm = new List<string>();
+
+        public bool PcCheck;
 
         /// <summary>What the clock received, as a person reads it (also printed).</summary>
         public readonly List<string> Received = new List<string>();
@@ -52,14 +107,16 @@ namespace DeviceStandIn
             set { _offset = value - DateTime.Now; }
         }
 
-        /// <summary>Records file: one a line, "card month day hour minute rt1 rt2 seq".</summary>
+        /// <summary>Records file: one a line, "card month day hour minute rt1 rt2 seq [photo file]".</summary>
         public void LoadRecords(string path)
         {
             foreach (string line in File.ReadAllLines(path))
             {
                 string[] f = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                if (f.Length >= 8)
-                    Memory.Add(f[0].PadLeft(8, '0') + string.Concat(f.Skip(1).Take(7)));
+                if (f.Length < 8) continue;
+                if (f.Length > 8)
+                    Images[Memory.Count] = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), f[8]));
+                Memory.Add(f[0].PadLeft(8, '0') + string.Concat(f.Skip(1).Take(7)));
             }
         }
 
@@ -159,6 +216,36 @@ namespace DeviceStandIn
                     case "RSTW":
                         _mealSteps.Clear();
                         return Text("OK", rs485);
+                    case "ALAR":
+                    case "ARCS":
+                    case "AIOS":
+                        _alarm.Clear();
+                        return Text("OK", rs485);
+                    case "AWAL":
+                        Schedule("alarms " + _alarm[0], string.Join(" ", _alarm.Skip(1)));
+                        return Text("OK", rs485);
+                    case "AMSG":
+                        session.RawMessage = true;
+                        return Text("OK", rs485);
+                    case "AEML":
+                        Messages.Clear();
+                        Print("special messages cleared");
+                        return Text("OK", rs485);
+                    case "S":
+                        return Short(PcCheck ? "Y" : "N", rs485);
+                    case "P":
+                    case "Q":
+                        PcCheck = cmd == "P";
+                        Print("PC check " + (PcCheck ? "on" : "off"));
+                        return Short("G", rs485);
+                    case "ACM?":
+                        return Text("YES", rs485);
+                    case "APRG":
+                        Print("program mode");
+                        return null;
+                    case "WRST":
+                        Print("reset");
+                        return null;
                     case "O":
                     case "D":
                         return Answer(cmd == "O", "", null, rs485);
@@ -173,6 +260,40 @@ namespace DeviceStandIn
                     Print("date and time set to " + Now.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
                     return Text("G", rs485);
                 }
+                foreach (string[] write in Writes)
+                {
+                    if (!cmd.StartsWith(write[0])) continue;
+                    string value = cmd.Substring(4);
+                    for (int i = 3; i + 1 < write.Length; i += 2)
+                        if (write[i] == value) value = write[i + 1];
+                    Settings[write[1]] = value;
+                    Print("setting " + write[1] + " = " + value);
+                    return Text(write[2], rs485);
+                }
+                if (cmd.StartsWith("AT") && cmd.Length == 9)
+                {
+                    if (_alarm.Count == 0) _alarm.Add(cmd.Substring(2, 1));
+                    _alarm.Add(cmd.Substring(5) == "FFFF" ? "--:--" : cmd.Substring(5, 2) + ":" + cmd.Substring(7));
+                    return Text("OK", rs485);
+                }
+                if (cmd.StartsWith("AD") && cmd.Length == 5)
+                {
+                    if (_alarm.Count == 0) _alarm.Add(cmd.Substring(2, 1));
+                    _alarm.Add(cmd[4] == '*' ? "on" : "off");
+                    return Text("OK", rs485);
+                }
+                if (cmd.StartsWith("AL="))
+                {
+                    _alarm.Add(cmd.Substring(3) + " s");
+                    return Text("OK", rs485);
+                }
+                if (cmd.StartsWith("AR=") || cmd.StartsWith("AS="))
+                {
+                    Schedule(cmd[1] == 'R' ? "reader ranges" : "in/out ranges", string.Join(" ", cmd.Substring(3).Split('-').Select(Range)));
+                    return Text("OK", rs485);
+                }
+                if (cmd.StartsWith("RDML="))
+                    return Image((int.Parse(cmd.Substring(5)) - 20000) / 20);
                 if (cmd.StartsWith("AUR="))
                 {
                     _userPointer = int.Parse(cmd.Substring(4));
@@ -195,6 +316,54 @@ namespace DeviceStandIn
                 if (cmd.Length > 3 && cmd[0] == 'R' && cmd[2] == ';')
                     return Meal(cmd[1] - '0', cmd.Substring(3));
                 return null;
+            }
+        }
+
+        private void Schedule(string name, string value)
+        {
+            Schedules[name] = value;
+            Print(name + ": " + value);
+        }
+
+        private static string Range(string r)
+        {
+            return r == "FFFFFFFF" ? "--" : r.Substring(0, 2) + ":" + r.Substring(2, 2) + "-" + r.Substring(4, 2) + ":" + r.Substring(6, 2);
+        }
+
+        /// <summary>A record's photo in 512-byte blocks: sequence, length, data, byte sum, padding.</summary>
+        private byte[] Image(int readPointer)
+        {
+            byte[] image;
+            if (!Images.TryGetValue(readPointer, out image)) image = new byte[0];
+            var blocks = new List<byte>();
+            for (int seq = 0, at = 0; seq == 0 || at <= image.Length; seq++, at += 506)
+            {
+                int len = Math.Min(506, image.Length - at);
+                var block = new byte[512];
+                block[0] = (byte)seq;
+                block[1] = (byte)(seq >> 8);
+                block[2] = (byte)len;
+                block[3] = (byte)(len >> 8);
+                Array.Copy(image, at, block, 4, len);
+                block[len + 4] = (byte)block.Take(len + 4).Sum(b => b);
+                blocks.AddRange(block);
+                if (len < 506) break;
+            }
+            return blocks.ToArray();
+        }
+
+        /// <summary>A special message block (AMSG): card, message as hex, XOR, without its ';'.</summary>
+        public byte[] MessageBlock(string block)
+        {
+            lock (Sync)
+            {
+                long card = long.Parse(block.Substring(0, 8));
+                string m = "";
+                for (int i = 8; i + 1 < 8 + 192 && i + 1 < block.Length; i += 2)
+                    m += (char)Convert.ToByte(block.Substring(i, 2), 16);
+                Messages[card] = Terminal.ToText(m.Substring(48) + m.Substring(0, 48)).Trim();
+                Print("message for card " + card + ": " + Messages[card]);
+                return new[] { (byte)'N' };
             }
         }
 

@@ -59,6 +59,7 @@ namespace DeviceStandIn
             var listener = new TcpListener(address, port);
             listener.Start();
             var module = new TibboStandIn(address, port);
+            clock.Module = module;
             Background(module.Run);
             Background(() =>
             {

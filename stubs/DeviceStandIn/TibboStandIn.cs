@@ -17,6 +17,14 @@ namespace DeviceStandIn
         public string Password = "";
         public readonly Dictionary<string, string> Settings = new Dictionary<string, string> { { "SBR", "3" } };
         public int Resets;
+
+        private static readonly int[] BaudRates = { 1200, 2400, 4800, 9600, 19200, 38400, 57600, 115200, 150, 300, 600, 28800 };
+
+        /// <summary>The serial baud rate toward the device.</summary>
+        public int BaudRate
+        {
+            get { lock (Sync) return BaudRates[int.Parse(Settings["SBR"])]; }
+        }
         private readonly UdpClient _udp;
 
         public TibboStandIn(IPAddress address, int dataPort)
