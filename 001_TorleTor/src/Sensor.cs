@@ -1091,12 +1091,11 @@ namespace TorleTor
         }
 
         /// <summary>
-        /// This packs the ID with Format, which is hex, while other ID commands use FormatID, which
-        /// uses the decimal digits.
+        /// The ID is packed with FormatID, its decimal digits, as in the other ID commands.
         /// </summary>
         public SensorRecord DeleteByID(int id)
         {
-            string s = Format(id);
+            string s = FormatID(id);
             string command = "16" + //CMD
                              s + //Param
                              "00000000" + //Size
@@ -1598,7 +1597,7 @@ namespace TorleTor
                 int format = Convert.ToInt32(SensorRecord.ReverseBytesOrderAndConvertToHexString(image, 19), 16);
                 int imgSize = Convert.ToInt32(SensorRecord.ReverseBytesOrderAndConvertToHexString(image, 23), 16);
                 int compType = Convert.ToInt32(SensorRecord.ReverseBytesOrderAndConvertToHexString(image, 27), 16);
-                imageFormat = (ImageFormat)format;
+                imageFormat = (ImageFormat)(format + 48);
 
                 bitmap = new Bitmap(width, height);
 

@@ -10,6 +10,8 @@ namespace DeviceStandIn
     public class ClockSession
     {
         private readonly ClockStandIn _clock;
+        private readonly FingerprintModule _module;
+        private readonly TibboStandIn _tibbo;
         private readonly Socket _socket;
         private readonly List<byte> _in = new List<byte>();
 
@@ -17,9 +19,12 @@ namespace DeviceStandIn
         public bool RawList;
         public bool RawMessage;
 
-        public ClockSession(ClockStandIn clock, Socket socket)
+        /// <summary>A connection to the clock (and the fingerprint module behind it), or to a module alone (clock null).</summary>
+        public ClockSession(ClockStandIn clock, FingerprintModule module, TibboStandIn tibbo, Socket socket)
         {
             _clock = clock;
+            _module = module;
+            _tibbo = tibbo;
             _socket = socket;
         }
 
@@ -37,7 +42,8 @@ namespace DeviceStandIn
         public void Run()
         {
             Action<byte[]> push = Send;
-            _clock.Attach(push);
+            _module.Link = push;
+            if (_clock != null) _clock.Attach(push);
             var buffer = new byte[4096];
             try
             {
@@ -53,7 +59,8 @@ namespace DeviceStandIn
             }
             finally
             {
-                _clock.Detach(push);
+                if (_clock != null) _clock.Detach(push);
+                if (_module.Link == push) _module.Link = null;
                 _socket.Close();
             }
         }
@@ -66,8 +73,16 @@ namespace DeviceStandIn
         /// <summary>Takes one command off the input and answers it; false when it is not complete.</summary>
         private bool Next()
         {
-            while (_in.Count > 0 && _in[0] == 0 && !RawList) _in.RemoveAt(0);
+            if (_clock != null && !_module.WaitsForData && !RawList)
+                while (_in.Count > 0 && _in[0] == 0) _in.RemoveAt(0);
             if (_in.Count == 0) return false;
+            if (_clock == null || (_clock.FpmToPc && (_module.WaitsForData || _in[0] == 0x40)))
+            {
+                // The module's packets pass only at its own baud rate.
+                if (_tibbo.BaudRate == _module.BaudRate) return _module.Feed(_in);
+                _in.Clear();
+                return false;
+            }
 
             if (RawMessage)
             {

@@ -14,7 +14,13 @@ namespace DeviceStandIn
         public const int RingSize = 19500;
 
         public readonly object Sync = new object();
-        public TextWriter Out = Console.Out;
+        private TextWriter _out = Console.Out;
+
+        public TextWriter Out
+        {
+            get { return _out; }
+            set { _out = Fpm.Out = value; }
+        }
 
         public string Model = "TA100";
         public string Firmware = "V: 2.80";
@@ -23,6 +29,10 @@ namespace DeviceStandIn
 
         /// <summary>The network module in front of the clock: data pass only at the clock's own baud rate.</summary>
         public TibboStandIn Module;
+
+        /// <summary>The clock's fingerprint module; FpmToPc hands the clock's line to it.</summary>
+        public readonly FingerprintModule Fpm = new FingerprintModule();
+        public bool FpmToPc;
 
         public int Address
         {
@@ -182,8 +192,24 @@ namespace DeviceStandIn
         {
             lock (Sync)
             {
+                if (FpmToPc)
+                {
+                    // The line is the module's: the clock takes it back with WREL alone.
+                    if (cmd != "WREL") return null;
+                    FpmToPc = false;
+                    Print("fingerprint module back to the clock");
+                    return rs485 ? Terminal.F("G") : null;
+                }
                 switch (cmd)
                 {
+                    case "V":
+                        FpmToPc = true;
+                        Print("fingerprint module to PC");
+                        return Short("G", rs485);
+                    case "W":
+                        return Short("G", rs485);
+                    case "WREL":
+                        return rs485 ? Terminal.F("G") : null;
                     case "A":
                         return Short(ReadPointer < Memory.Count ? "0" : "1", rs485);
                     case "C":

@@ -1,7 +1,11 @@
 // A stand-in for the hardware the library drives (no device exists on these machines):
 //   DeviceStandIn.exe clock [--address 127.0.0.1] [--port 1001] [--trt 1] [--records FILE] [--solar]
-// plays a clock on TCP and the Tibbo DS module in front of it on UDP port 32767 of the same address.
-// Console lines: "card N" presents a card to the clock; "quit" ends.
+// plays a clock (with its fingerprint module) on TCP and the Tibbo DS module in front of it on UDP
+// port 32767 of the same address;
+//   DeviceStandIn.exe sensor [--address 127.0.0.1] [--port 1001]
+// plays a fingerprint module alone the same way.
+// Console lines: "card N" presents a card to the clock, "finger N" puts finger N on the module's
+// sensor; "quit" ends.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -23,9 +27,9 @@ namespace DeviceStandIn
                 bool flag = i + 1 >= args.Length || args[i + 1].StartsWith("--");
                 options[args[i].Substring(2)] = flag ? "" : args[++i];
             }
-            if (args.Length == 0 || args[0] != "clock")
+            if (args.Length == 0 || (args[0] != "clock" && args[0] != "sensor"))
             {
-                Console.Error.WriteLine("usage: DeviceStandIn.exe clock [--address A] [--port P] [--trt N] [--records FILE] [--solar]");
+                Console.Error.WriteLine("usage: DeviceStandIn.exe clock|sensor [--address A] [--port P] [--trt N] [--records FILE] [--solar]");
                 return 2;
             }
 
@@ -33,33 +37,51 @@ namespace DeviceStandIn
             IPAddress address = IPAddress.Parse(options.TryGetValue("address", out value) ? value : "127.0.0.1");
             int port = options.TryGetValue("port", out value) ? int.Parse(value) : 1001;
             var clock = new ClockStandIn { Solar = options.ContainsKey("solar") };
-            if (options.TryGetValue("trt", out value)) clock.Address = int.Parse(value);
-            if (options.TryGetValue("records", out value)) clock.LoadRecords(value);
-            ServeClock(clock, address, port);
-            Console.WriteLine("clock at " + address + ":" + port + " (RS485 address " + clock.Address + "), " +
-                              clock.Memory.Count + " records; module on UDP " + address + ":32767");
+            FingerprintModule module = clock.Fpm;
+            if (args[0] == "sensor")
+            {
+                clock = null;
+                Serve(null, module, address, port);
+                Console.WriteLine("fingerprint module at " + address + ":" + port + "; network module on UDP " + address + ":32767");
+            }
+            else
+            {
+                if (options.TryGetValue("trt", out value)) clock.Address = int.Parse(value);
+                if (options.TryGetValue("records", out value)) clock.LoadRecords(value);
+                ServeClock(clock, address, port);
+                Console.WriteLine("clock at " + address + ":" + port + " (RS485 address " + clock.Address + "), " +
+                                  clock.Memory.Count + " records; network module on UDP " + address + ":32767");
+            }
 
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
             {
                 string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                 long card;
-                if (words.Length == 2 && words[0] == "card" && long.TryParse(words[1], out card))
+                if (words.Length == 2 && words[0] == "card" && long.TryParse(words[1], out card) && clock != null)
                     clock.PresentCard(card);
+                else if (words.Length == 2 && words[0] == "finger" && long.TryParse(words[1], out card))
+                    module.PutFinger((int)card);
                 else if (words.Length > 0)
-                    Console.WriteLine("commands: card N, quit");
+                    Console.WriteLine("commands: card N, finger N, quit");
             }
             if (line == null) Thread.Sleep(Timeout.Infinite);
             return 0;
         }
 
-        /// <summary>Serves the clock on TCP and its network module on UDP; returns the module.</summary>
+        /// <summary>Serves the clock on TCP and its network module on UDP; returns the network module.</summary>
         public static TibboStandIn ServeClock(ClockStandIn clock, IPAddress address, int port)
+        {
+            return Serve(clock, clock.Fpm, address, port);
+        }
+
+        /// <summary>Serves a clock and its fingerprint module, or the module alone (clock null).</summary>
+        public static TibboStandIn Serve(ClockStandIn clock, FingerprintModule fpm, IPAddress address, int port)
         {
             var listener = new TcpListener(address, port);
             listener.Start();
             var module = new TibboStandIn(address, port);
-            clock.Module = module;
+            if (clock != null) clock.Module = module;
             Background(module.Run);
             Background(() =>
             {
@@ -67,7 +89,7 @@ namespace DeviceStandIn
                 {
                     Socket socket = listener.AcceptSocket();
                     socket.NoDelay = true;
-                    Background(new ClockSession(clock, socket).Run);
+                    Background(new ClockSession(clock, fpm, module, socket).Run);
                 }
             });
             return module;
