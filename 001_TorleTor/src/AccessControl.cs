@@ -130,9 +130,9 @@ namespace TorleTor
 		{
 			string reply = _connection.SendCommandAndGetResult("B" + keyNo.ToString("000"), 31);
             AccessControlKey key = new AccessControlKey();
-			// A single-character reply is an error code. CheckIsValidRecord throws for codes 1 to
+			// A single-character reply (its NUL padding aside) is an error code. CheckIsValidRecord throws for codes 1 to
 			// 3, otherwise an empty key is returned.
-			if(reply.Length == 1)
+			if(reply.Trim('\0').Length == 1)
 			{
 				// rs485 error or invalid key is sent
 				CheckIsValidRecord(reply);
@@ -231,7 +231,7 @@ namespace TorleTor
             string reply = _connection.SendCommandAndGetResult("D", 14);
             StatusData data = new StatusData();
 
-            if (reply.Length == 1 | !IsNumber(reply))
+            if (reply.Trim('\0').Length == 1 | !IsNumber(reply))
             {
                 CheckIsValidRecord(reply);
             }
@@ -344,6 +344,7 @@ namespace TorleTor
                 {
                     if (!AccessControlRecord.TryParse(reply.Substring(3, 19), out ret))
                     {
+                        ret = new AccessControlRecord();
                         ret.BadRecord = reply.Substring(3, 19);
                     }
                     RecordCount = numRec;

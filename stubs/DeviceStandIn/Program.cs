@@ -3,9 +3,11 @@
 // plays a clock (with its fingerprint module) on TCP and the Tibbo DS module in front of it on UDP
 // port 32767 of the same address;
 //   DeviceStandIn.exe sensor [--address 127.0.0.1] [--port 1001]
-// plays a fingerprint module alone the same way.
-// Console lines: "card N" presents a card to the clock, "finger N" puts finger N on the module's
-// sensor; "quit" ends.
+// plays a fingerprint module alone the same way;
+//   DeviceStandIn.exe access [--address 127.0.0.1] [--port 1001] [--unit 1] [--records FILE]
+// plays an access-control unit at RS485 address --unit.
+// Console lines: "card N" presents a card (to the clock or the door unit), "finger N" puts finger
+// N on the module's sensor, "noise parity|checksum" spoils the unit's next frame; "quit" ends.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -27,9 +29,10 @@ namespace DeviceStandIn
                 bool flag = i + 1 >= args.Length || args[i + 1].StartsWith("--");
                 options[args[i].Substring(2)] = flag ? "" : args[++i];
             }
-            if (args.Length == 0 || (args[0] != "clock" && args[0] != "sensor"))
+            string mode = args.Length > 0 ? args[0] : "";
+            if (mode != "clock" && mode != "sensor" && mode != "access")
             {
-                Console.Error.WriteLine("usage: DeviceStandIn.exe clock|sensor [--address A] [--port P] [--trt N] [--records FILE] [--solar]");
+                Console.Error.WriteLine("usage: DeviceStandIn.exe clock|sensor|access [--address A] [--port P] [--trt N] [--unit N] [--records FILE] [--solar]");
                 return 2;
             }
 
@@ -38,11 +41,18 @@ namespace DeviceStandIn
             int port = options.TryGetValue("port", out value) ? int.Parse(value) : 1001;
             var clock = new ClockStandIn { Solar = options.ContainsKey("solar") };
             FingerprintModule module = clock.Fpm;
-            if (args[0] == "sensor")
+            var unit = new AccessControlStandIn();
+            if (mode == "sensor")
             {
-                clock = null;
                 Serve(null, module, address, port);
                 Console.WriteLine("fingerprint module at " + address + ":" + port + "; network module on UDP " + address + ":32767");
+            }
+            else if (mode == "access")
+            {
+                if (options.TryGetValue("unit", out value)) unit.Address = int.Parse(value);
+                if (options.TryGetValue("records", out value)) unit.LoadRecords(value);
+                ServeAccessControl(unit, address, port);
+                Console.WriteLine("access-control unit " + unit.Address + " at " + address + ":" + port + ", " + unit.Records.Count + " records");
             }
             else
             {
@@ -57,13 +67,18 @@ namespace DeviceStandIn
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
             {
                 string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                long card;
-                if (words.Length == 2 && words[0] == "card" && long.TryParse(words[1], out card) && clock != null)
-                    clock.PresentCard(card);
-                else if (words.Length == 2 && words[0] == "finger" && long.TryParse(words[1], out card))
-                    module.PutFinger((int)card);
+                long number = 0;
+                bool numbered = words.Length == 2 && long.TryParse(words[1], out number);
+                if (numbered && words[0] == "card" && mode == "clock")
+                    clock.PresentCard(number);
+                else if (numbered && words[0] == "card" && mode == "access")
+                    unit.PresentCard(number);
+                else if (numbered && words[0] == "finger" && mode != "access")
+                    module.PutFinger((int)number);
+                else if (words.Length == 2 && words[0] == "noise" && mode == "access")
+                    unit.Noise = words[1];
                 else if (words.Length > 0)
-                    Console.WriteLine("commands: card N, finger N, quit");
+                    Console.WriteLine("commands: card N, finger N, noise parity|checksum, quit");
             }
             if (line == null) Thread.Sleep(Timeout.Infinite);
             return 0;
@@ -78,21 +93,32 @@ namespace DeviceStandIn
         /// <summary>Serves a clock and its fingerprint module, or the module alone (clock null).</summary>
         public static TibboStandIn Serve(ClockStandIn clock, FingerprintModule fpm, IPAddress address, int port)
         {
-            var listener = new TcpListener(address, port);
-            listener.Start();
             var module = new TibboStandIn(address, port);
             if (clock != null) clock.Module = module;
             Background(module.Run);
+            Accept(address, port, socket => new ClockSession(clock, fpm, module, socket).Run());
+            return module;
+        }
+
+        /// <summary>Serves an access-control unit on TCP.</summary>
+        public static void ServeAccessControl(AccessControlStandIn unit, IPAddress address, int port)
+        {
+            Accept(address, port, unit.Serve);
+        }
+
+        private static void Accept(IPAddress address, int port, Action<Socket> serve)
+        {
+            var listener = new TcpListener(address, port);
+            listener.Start();
             Background(() =>
             {
                 while (true)
                 {
                     Socket socket = listener.AcceptSocket();
                     socket.NoDelay = true;
-                    Background(new ClockSession(clock, fpm, module, socket).Run);
+                    Background(() => serve(socket));
                 }
             });
-            return module;
         }
 
         private static void Background(ThreadStart start)
