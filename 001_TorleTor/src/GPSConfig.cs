@@ -92,7 +92,7 @@ namespace TorleTor
             rCpar = (byte)st;
             for (int i = 0; i < response.Length; i++)
             {
-                rCh = (byte)response[i];
+                rCh = System.Text.Encoding.GetEncoding(1252).GetBytes(response.Substring(i, 1))[0];
 
                 if ((rCh & 0xc0) == 0xc0)
                 {

@@ -108,6 +108,7 @@ namespace TorleTor
                     _protocol = new RS485_GPS();
                     break;
             }
+            if (_protocol != null) _protocol.Owner = this;
 
         }
 

@@ -16,6 +16,13 @@ namespace TorleTor
             return data;
         }
 
+        /// <summary>
+        /// Replies in this framing carry no 01 bytes or tokens: RS485's noise filter would drop them.
+        /// </summary>
+        public override void FilterNoises(byte[] Buf, ref int dataLength)
+        {
+        }
+
         public override bool DecodePacket(ref byte[] buffer)
         {
             byte rcvdChecksum = 0;

@@ -11,13 +11,12 @@ using System.Text;
 
 namespace DeviceStandIn
 {
-    public class AccessControlStandIn
+    public class AccessControlStandIn : DeviceTime
     {
         public readonly object Sync = new object();
         public TextWriter Out = Console.Out;
         public int Address = 1;
         public int Status = 511;
-        private TimeSpan _offset;
 
         /// <summary>Keys by slot (1..): 8-digit card ID and its two 9-character stamps.</summary>
         public readonly SortedDictionary<int, string> Keys = new SortedDictionary<int, string>();
@@ -30,11 +29,6 @@ namespace DeviceStandIn
         /// <summary>A fault the line puts on the next frame: "parity" or "checksum".</summary>
         public string Noise;
 
-        public DateTime Now
-        {
-            get { return DateTime.Now + _offset; }
-            set { _offset = value - DateTime.Now; }
-        }
 
         /// <summary>Records file: one a line, "card status month day hour minute".</summary>
         public void LoadRecords(string path)
@@ -143,22 +137,7 @@ namespace DeviceStandIn
 
         public void Serve(Socket socket)
         {
-            var input = new List<byte>();
-            var buffer = new byte[1024];
-            Action<byte[]> send = data => socket.Send(data);
-            try
-            {
-                int n;
-                while ((n = socket.Receive(buffer)) > 0)
-                {
-                    input.AddRange(buffer.Take(n));
-                    while (Feed(input, send)) { }
-                }
-            }
-            catch (Exception)
-            {
-            }
-            socket.Close();
+            Program.ServeFrames(socket, Feed);
         }
     }
 }

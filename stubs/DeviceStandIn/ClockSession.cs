@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 
 namespace DeviceStandIn
 {
@@ -16,6 +17,7 @@ namespace DeviceStandIn
         private readonly List<byte> _in = new List<byte>();
 
         public bool WaitsForTime;
+        private bool _loggedIn;
         public bool RawList;
         public bool RawMessage;
 
@@ -42,27 +44,32 @@ namespace DeviceStandIn
         public void Run()
         {
             Action<byte[]> push = Send;
+            Interlocked.Increment(ref _tibbo.DataConnections);
             _module.Link = push;
             if (_clock != null) _clock.Attach(push);
             var buffer = new byte[4096];
             try
             {
                 int n;
-                while ((n = _socket.Receive(buffer)) > 0)
-                {
-                    for (int i = 0; i < n; i++) _in.Add(buffer[i]);
-                    while (Next()) { }
-                }
+                while ((n = _socket.Receive(buffer)) > 0) Take(buffer, n);
             }
             catch (Exception)
             {
             }
             finally
             {
+                Interlocked.Decrement(ref _tibbo.DataConnections);
                 if (_clock != null) _clock.Detach(push);
                 if (_module.Link == push) _module.Link = null;
                 _socket.Close();
             }
+        }
+
+        /// <summary>Bytes from the host: each whole command is answered.</summary>
+        public void Take(byte[] data, int count)
+        {
+            for (int i = 0; i < count; i++) _in.Add(data[i]);
+            while (Next()) { }
         }
 
         private void Take(int count)
@@ -76,6 +83,25 @@ namespace DeviceStandIn
             if (_clock != null && !_module.WaitsForData && !RawList)
                 while (_in.Count > 0 && _in[0] == 0) _in.RemoveAt(0);
             if (_in.Count == 0) return false;
+            if (_tibbo.Protected && _in[0] == 0x02)
+            {
+                // The network module's in-band login (02 'L' password CR) and logout (02 'O' CR).
+                int cr = _in.IndexOf(0x0D);
+                if (cr < 0) return false;
+                string command = Terminal.Cp1252.GetString(_in.GetRange(1, cr - 1).ToArray());
+                Take(cr + 1);
+                if (command.StartsWith("L"))
+                {
+                    _loggedIn = command.Substring(1) == _tibbo.Password;
+                    Send(new byte[] { 2, (byte)(_loggedIn ? 'A' : 'D'), 0x0D });
+                }
+                return true;
+            }
+            if (_tibbo.Protected && !_loggedIn)
+            {
+                _in.Clear();
+                return false;
+            }
             if (_clock == null || (_clock.FpmToPc && (_module.WaitsForData || _in[0] == 0x40)))
             {
                 // The module's packets pass only at its own baud rate.

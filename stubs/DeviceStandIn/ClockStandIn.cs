@@ -9,7 +9,7 @@ using System.Text;
 
 namespace DeviceStandIn
 {
-    public class ClockStandIn
+    public class ClockStandIn : DeviceTime
     {
         public const int RingSize = 19500;
 
@@ -25,7 +25,6 @@ namespace DeviceStandIn
         public string Model = "TA100";
         public string Firmware = "V: 2.80";
         public string Serial = "10203040";
-        private TimeSpan _offset;
 
         /// <summary>The network module in front of the clock: data pass only at the clock's own baud rate.</summary>
         public TibboStandIn Module;
@@ -111,11 +110,6 @@ namespace DeviceStandIn
         private readonly Dictionary<int, int> _mealSteps = new Dictionary<int, int>();
         private readonly StringBuilder _list = new StringBuilder();
 
-        public DateTime Now
-        {
-            get { return DateTime.Now + _offset; }
-            set { _offset = value - DateTime.Now; }
-        }
 
         /// <summary>Records file: one a line, "card month day hour minute rt1 rt2 seq [photo file]".</summary>
         public void LoadRecords(string path)

@@ -5,7 +5,10 @@
 //   DeviceStandIn.exe sensor [--address 127.0.0.1] [--port 1001]
 // plays a fingerprint module alone the same way;
 //   DeviceStandIn.exe access [--address 127.0.0.1] [--port 1001] [--unit 1] [--records FILE]
-// plays an access-control unit at RS485 address --unit.
+// plays an access-control unit at RS485 address --unit;
+//   DeviceStandIn.exe gps --trackers 1,7 [--address 127.0.0.1] [--port 1001] [--records FILE]
+// a bus of GPS trackers; bus-charger / parkometer [--address] [--port] [--records FILE] the two
+// chargers. A clock also takes --modem PORT [--busy NUMBER]: a modem in front of it on that port.
 // Console lines: "card N" presents a card (to the clock or the door unit), "finger N" puts finger
 // N on the module's sensor, "noise parity|checksum" spoils the unit's next frame; "quit" ends.
 using System;
@@ -30,9 +33,11 @@ namespace DeviceStandIn
                 options[args[i].Substring(2)] = flag ? "" : args[++i];
             }
             string mode = args.Length > 0 ? args[0] : "";
-            if (mode != "clock" && mode != "sensor" && mode != "access")
+            var modes = new[] { "clock", "sensor", "access", "gps", "bus-charger", "parkometer" };
+            if (Array.IndexOf(modes, mode) < 0)
             {
-                Console.Error.WriteLine("usage: DeviceStandIn.exe clock|sensor|access [--address A] [--port P] [--trt N] [--unit N] [--records FILE] [--solar]");
+                Console.Error.WriteLine("usage: DeviceStandIn.exe " + string.Join("|", modes) +
+                                        " [--address A] [--port P] [--records FILE] [--trt N] [--solar] [--modem PORT] [--busy NUMBER] [--unit N] [--trackers A,B]");
                 return 2;
             }
 
@@ -54,13 +59,36 @@ namespace DeviceStandIn
                 ServeAccessControl(unit, address, port);
                 Console.WriteLine("access-control unit " + unit.Address + " at " + address + ":" + port + ", " + unit.Records.Count + " records");
             }
+            else if (mode == "gps")
+            {
+                var bus = new GpsBusStandIn();
+                foreach (string tracker in (options.TryGetValue("trackers", out value) ? value : "1").Split(','))
+                    bus.Trackers[int.Parse(tracker)] = new Tracker { Id = int.Parse(tracker) };
+                if (options.TryGetValue("records", out value)) bus.LoadRecords(value);
+                Accept(address, port, bus.Serve);
+                Console.WriteLine("GPS trackers " + string.Join(",", bus.Trackers.Keys) + " at " + address + ":" + port);
+            }
+            else if (mode != "clock")
+            {
+                var charger = new ChargerStandIn { Parkometer = mode == "parkometer" };
+                if (options.TryGetValue("records", out value)) charger.LoadRecords(value);
+                Accept(address, port, charger.Serve);
+                Console.WriteLine(mode + " at " + address + ":" + port + ", " + charger.Records.Count + " records");
+            }
             else
             {
                 if (options.TryGetValue("trt", out value)) clock.Address = int.Parse(value);
                 if (options.TryGetValue("records", out value)) clock.LoadRecords(value);
-                ServeClock(clock, address, port);
+                TibboStandIn tibbo = ServeClock(clock, address, port);
                 Console.WriteLine("clock at " + address + ":" + port + " (RS485 address " + clock.Address + "), " +
                                   clock.Memory.Count + " records; network module on UDP " + address + ":32767");
+                if (options.TryGetValue("modem", out value))
+                {
+                    var modem = new ModemStandIn();
+                    if (options.ContainsKey("busy")) modem.Busy.Add(options["busy"]);
+                    ServeModem(modem, clock, tibbo, address, int.Parse(value));
+                    Console.WriteLine("modem in front of the clock at " + address + ":" + value);
+                }
             }
 
             string line;
@@ -100,13 +128,14 @@ namespace DeviceStandIn
             return module;
         }
 
-        /// <summary>Serves an access-control unit on TCP.</summary>
-        public static void ServeAccessControl(AccessControlStandIn unit, IPAddress address, int port)
+        /// <summary>Serves a modem in front of the clock on TCP.</summary>
+        public static void ServeModem(ModemStandIn modem, ClockStandIn clock, TibboStandIn tibbo, IPAddress address, int port)
         {
-            Accept(address, port, unit.Serve);
+            Accept(address, port, socket => modem.Serve(socket, new ClockSession(clock, clock.Fpm, tibbo, socket)));
         }
 
-        private static void Accept(IPAddress address, int port, Action<Socket> serve)
+        /// <summary>Serves a device of one kind per connection on TCP.</summary>
+        public static void Accept(IPAddress address, int port, Action<Socket> serve)
         {
             var listener = new TcpListener(address, port);
             listener.Start();
@@ -119,6 +148,33 @@ namespace DeviceStandIn
                     Background(() => serve(socket));
                 }
             });
+        }
+
+        /// <summary>One host connection: each whole frame the device takes off the input is answered.</summary>
+        public static void ServeFrames(Socket socket, Func<List<byte>, Action<byte[]>, bool> feed)
+        {
+            var input = new List<byte>();
+            var buffer = new byte[1024];
+            Action<byte[]> send = data => socket.Send(data);
+            try
+            {
+                int n;
+                while ((n = socket.Receive(buffer)) > 0)
+                {
+                    for (int i = 0; i < n; i++) input.Add(buffer[i]);
+                    while (feed(input, send)) { }
+                }
+            }
+            catch (Exception)
+            {
+            }
+            socket.Close();
+        }
+
+        /// <summary>Serves an access-control unit on TCP.</summary>
+        public static void ServeAccessControl(AccessControlStandIn unit, IPAddress address, int port)
+        {
+            Accept(address, port, unit.Serve);
         }
 
         private static void Background(ThreadStart start)

@@ -18,6 +18,11 @@ namespace DeviceStandIn
         public readonly Dictionary<string, string> Settings = new Dictionary<string, string> { { "SBR", "3" } };
         public int Resets;
 
+        /// <summary>A protected module lets a device's traffic pass only after the in-band login.</summary>
+        public bool Protected;
+        public bool LoggedIn;
+        public int DataConnections;
+
         private static readonly int[] BaudRates = { 1200, 2400, 4800, 9600, 19200, 38400, 57600, 115200, 150, 300, 600, 28800 };
 
         /// <summary>The serial baud rate toward the device.</summary>
@@ -60,13 +65,27 @@ namespace DeviceStandIn
         {
             lock (Sync)
             {
-                if (cmd == "X") return "A" + Mac + "/" + DataPort + "/*S*MC/**/" + Owner + "/" + DeviceName;
-                if (cmd.StartsWith("L")) return cmd.Substring(1) == Password ? "A" : "D";
-                if (cmd == "O") return "A";
+                // Status: programming (U while logged in over UDP), no error, manual IP, data link (C while a host is connected).
+                if (cmd == "X")
+                    return "A" + Mac + "/" + DataPort + "/*" + (LoggedIn ? 'U' : '*') + "*M" + (DataConnections > 0 ? 'C' : '*') + "/**/" + Owner + "/" + DeviceName;
+                if (cmd.StartsWith("L"))
+                {
+                    LoggedIn = cmd.Substring(1) == Password;
+                    return LoggedIn ? "A" : "D";
+                }
+                if (!LoggedIn) return "D";
+                if (cmd == "O")
+                {
+                    LoggedIn = false;
+                    return "A";
+                }
                 if (cmd == "GBR") return "A" + Settings["SBR"];
                 if (cmd == "E")
                 {
+                    // It restarts at once, with no answer.
                     Resets++;
+                    LoggedIn = false;
+                    Console.WriteLine("network module restarted");
                     return null;
                 }
                 if (cmd.StartsWith("SPW"))
@@ -77,6 +96,7 @@ namespace DeviceStandIn
                 if (cmd.Length > 3 && cmd[0] == 'S')
                 {
                     Settings[cmd.Substring(0, 3)] = cmd.Substring(3);
+                    Console.WriteLine("network module " + cmd.Substring(0, 3) + " = " + cmd.Substring(3));
                     return "A";
                 }
                 return "C";

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using DeviceStandIn;
@@ -36,6 +37,35 @@ namespace TorleTor.Tests
         {
             TibboStandIn module;
             return Clock(out ip, out module, records);
+        }
+
+        /// <summary>A pseudo-terminal linked as COM{port} in the current folder and joined to a stand-in's TCP port.</summary>
+        public static IDisposable SerialPort(int port, string ip, int tcpPort)
+        {
+            string link = Path.Combine(Environment.CurrentDirectory, "COM" + port);
+            File.Delete(link);
+            var socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + link + " tcp:" + ip + ":" + tcpPort) { UseShellExecute = false });
+            for (int i = 0; i < 50 && !File.Exists(link); i++) Thread.Sleep(100);
+            return new Stopper(socat, link);
+        }
+
+        private class Stopper : IDisposable
+        {
+            private readonly Process _process;
+            private readonly string _link;
+
+            public Stopper(Process process, string link)
+            {
+                _process = process;
+                _link = link;
+            }
+
+            public void Dispose()
+            {
+                _process.Kill();
+                _process.WaitForExit();
+                File.Delete(_link);
+            }
         }
 
         public static Connection Tcp(string ip)

@@ -1,0 +1,92 @@
+// A stand-in for the bus ticket charger and the parking-meter card charger (RS232, ../shared/WIRE.md
+// section 7): no such device exists on these machines. Charge records and the date-time live in memory.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+
+namespace DeviceStandIn
+{
+    public class ChargerStandIn : DeviceTime
+    {
+        public readonly object Sync = new object();
+        public TextWriter Out = Console.Out;
+
+        /// <summary>True for the parking-meter charger, false for the bus ticket charger.</summary>
+        public bool Parkometer;
+        public readonly List<string> Records = new List<string>();
+
+
+        /// <summary>
+        /// Records file, one a line. Bus: "card chargeCard seller value yy MM dd HH mm" (value in
+        /// decimal, date Solar). Parking meter: the record as the charger shows it,
+        /// "D:1404/02/13T:08:30:15S:12345M:77CC:50000L:1000#".
+        /// </summary>
+        public void LoadRecords(string path)
+        {
+            foreach (string line in File.ReadAllLines(path))
+            {
+                string[] f = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                if (Parkometer && f.Length == 1)
+                    Records.Add(f[0]);
+                else if (!Parkometer && f.Length == 9)
+                    Records.Add(long.Parse(f[0]).ToString("00000000") + long.Parse(f[1]).ToString("00000000") + long.Parse(f[2]).ToString("00000000") +
+                                long.Parse(f[3]).ToString("X8") + string.Concat(f.Skip(4)));
+            }
+        }
+
+        private static string Framed(string body)
+        {
+            return "\x01\x01\x01" + body;
+        }
+
+        private string Handle(char cmd)
+        {
+            switch (cmd)
+            {
+                case 'A':
+                    return Records.Count == 0 ? "1" : "0";
+                case 'C':
+                    if (Records.Count == 0) return null;
+                    if (Parkometer) return Records[0].PadRight(70);
+                    return Framed(Records[0] + (char)Records[0].Aggregate(0, (x, c) => x ^ c) + "\r");
+                case 'I':
+                    if (Records.Count > 0) Records.RemoveAt(0);
+                    Out.WriteLine("record released, " + Records.Count + " left");
+                    return "G";
+                case 'E':
+                    var pc = new PersianCalendar();
+                    DateTime now = Now;
+                    return Framed(pc.GetYear(now).ToString("0000") + pc.GetMonth(now).ToString("00") + pc.GetDayOfMonth(now).ToString("00") +
+                                  ((int)now.DayOfWeek + 1) + now.ToString("HHmm", CultureInfo.InvariantCulture) + "\r");
+            }
+            return null;
+        }
+
+        /// <summary>One host connection: each command is one letter sent as one byte (letter - 0x40).</summary>
+        public void Serve(Socket socket)
+        {
+            var buffer = new byte[1024];
+            try
+            {
+                int n;
+                while ((n = socket.Receive(buffer)) > 0)
+                {
+                    for (int i = 0; i < n; i++)
+                    {
+                        if (buffer[i] == 0 || buffer[i] >= 0x20) continue;
+                        string reply;
+                        lock (Sync) reply = Handle((char)(buffer[i] + 0x40));
+                        if (reply != null) socket.Send(Terminal.Cp1252.GetBytes(reply));
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+            socket.Close();
+        }
+    }
+}
