@@ -18,8 +18,16 @@ namespace DeviceStandIn
 
         public bool WaitsForTime;
         private bool _loggedIn;
-        public bool RawList;
-        public bool RawMessage;
+        // After ALST or AMSG the host sends raw text blocks, each ending in ';', then 0x1A.
+        private Func<string, byte[]> _blocks;
+        private byte[] _blocksEnd;
+
+        /// <summary>Takes raw blocks for the handler until 0x1A, which gets the given answer (null: none).</summary>
+        public void ReadBlocks(Func<string, byte[]> handler, byte[] end)
+        {
+            _blocks = handler;
+            _blocksEnd = end;
+        }
 
         /// <summary>A connection to the clock (and the fingerprint module behind it), or to a module alone (clock null).</summary>
         public ClockSession(ClockStandIn clock, FingerprintModule module, TibboStandIn tibbo, Socket socket)
@@ -80,7 +88,7 @@ namespace DeviceStandIn
         /// <summary>Takes one command off the input and answers it; false when it is not complete.</summary>
         private bool Next()
         {
-            if (_clock != null && !_module.WaitsForData && !RawList)
+            if (_clock != null && !_module.WaitsForData)
                 while (_in.Count > 0 && _in[0] == 0) _in.RemoveAt(0);
             if (_in.Count == 0) return false;
             if (_tibbo.Protected && _in[0] == 0x02)
@@ -110,36 +118,20 @@ namespace DeviceStandIn
                 return false;
             }
 
-            if (RawMessage)
+            if (_blocks != null)
             {
                 if (_in[0] == 0x1A)
                 {
                     Take(1);
-                    RawMessage = false;
-                    Send(new[] { (byte)'F' });
+                    _blocks = null;
+                    if (_blocksEnd != null) Send(_blocksEnd);
                     return true;
                 }
                 int end = _in.IndexOf((byte)';');
                 if (end < 0) return false;
                 string block = Terminal.Cp1252.GetString(_in.GetRange(0, end).ToArray());
                 Take(end + 1);
-                Send(_clock.MessageBlock(block));
-                return true;
-            }
-
-            if (RawList)
-            {
-                if (_in[0] == 0x1A)
-                {
-                    Take(1);
-                    RawList = false;
-                    return true;
-                }
-                int end = _in.IndexOf((byte)';');
-                if (end < 0) return false;
-                string block = Terminal.Cp1252.GetString(_in.GetRange(0, end).ToArray());
-                Take(end + 1);
-                Send(_clock.ListBlock(block));
+                Send(_blocks(block));
                 return true;
             }
 

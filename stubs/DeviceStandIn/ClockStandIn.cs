@@ -230,7 +230,7 @@ namespace DeviceStandIn
                     case "AWI?":
                         return Text((Memory.Count % RingSize).ToString("00000"), rs485);
                     case "ALST":
-                        session.RawList = true;
+                        session.ReadBlocks(ListBlock, null);
                         _list.Length = 0;
                         return Text("OK", rs485);
                     case "RSTW":
@@ -245,7 +245,7 @@ namespace DeviceStandIn
                         Schedule("alarms " + _alarm[0], string.Join(" ", _alarm.Skip(1)));
                         return Text("OK", rs485);
                     case "AMSG":
-                        session.RawMessage = true;
+                        session.ReadBlocks(MessageBlock, new[] { (byte)'F' });
                         return Text("OK", rs485);
                     case "AEML":
                         Messages.Clear();
