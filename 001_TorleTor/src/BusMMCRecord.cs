@@ -99,7 +99,7 @@ namespace TorleTor
         {
              return
                 "ID:"+ID.ToString()+
-                ",DateTime:" + DateTime.ToString("yy/MM/dd,hh:mm")+
+                ",DateTime:" + DateTime.ToString("yy/MM/dd,HH:mm")+
                 ",TicketValue:"+TicketValue.ToString()+
                 ",ClockNo:"+ClockNo.ToString();
         }

@@ -282,7 +282,7 @@ namespace TorleTor
                     st = Convert.ToInt32("0x" + tmpStr.Substring(2, 2), 16);
                     nd = Convert.ToInt32("0x" + tmpStr.Substring(4, 4), 16);
 
-                    r = st.ToString() + nd.ToString();
+                    r = (st * 100000 + nd).ToString();
                 }
                 catch
                 {

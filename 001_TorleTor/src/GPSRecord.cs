@@ -86,7 +86,7 @@ namespace TorleTor
 
         public override string ToString()
         {
-            return "ID:" + this.ID + ",GeoLocation:" + this._GeoLocation.ToString() + ",DateTime:" + this.DateTime.ToString("yy/MM/dd,hh:mm");
+            return "ID:" + this.ID + ",GeoLocation:" + this._GeoLocation.ToString() + ",DateTime:" + this.DateTime.ToString("yy/MM/dd,HH:mm");
         }
     }
 }

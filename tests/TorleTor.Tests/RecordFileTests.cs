@@ -30,7 +30,7 @@ namespace TorleTor.Tests
         [Fact]
         public void BusMemoryCardGivesEachRecordThenNull()
         {
-            string path = WriteFile(Bus("000012349902130830" + "0000F4010700"), "@@@garbage", Bus("000056789801020915" + "0000E8030200"));
+            string path = WriteFile(Bus("000012349902130830" + "0000F4010700"), "@@@garbage", Bus("000056789801021715" + "0000E8030200"));
             var card = new BusMMC { FileName = path };
 
             BusMMCRecord first = card.GetBusRecord();
@@ -39,14 +39,14 @@ namespace TorleTor.Tests
             Assert.Equal(500, first.TicketValue);
             Assert.Equal(7, first.ClockNo);
             Assert.Null(card.GetBusRecord());
-            Assert.Equal("ID:5678,DateTime:19/03/22,09:15,TicketValue:1000,ClockNo:2", card.GetRecord());
+            Assert.Equal("ID:5678,DateTime:19/03/22,17:15,TicketValue:1000,ClockNo:2", card.GetRecord());
             Assert.Equal(string.Empty, card.GetRecord());
         }
 
         [Fact]
         public void GpsMemoryCardAndFileGiveTheSameRecordsAndTheirDistance()
         {
-            string path = WriteFile(Gps("00000001083035412345051234567030525"), "not a record", Gps("00000001091536412345051234567030525"));
+            string path = WriteFile(Gps("00000001083035412345051234567030525"), "not a record", Gps("00000001171536412345051234567030525"));
             var card = new GPSMMC { FileName = path };
 
             GPSRecord first = card.GetGPSRecord();
@@ -56,6 +56,7 @@ namespace TorleTor.Tests
             Assert.Equal(51.39095, first.Geolocation.East.RealAngel, 4);
             Assert.Equal(string.Empty, card.GetRecord());
             GPSRecord second = card.GetGPSRecord();
+            Assert.Equal("ID:1,GeoLocation:36*41'14.070\",51*23'27.402\",DateTime:25/05/03,17:15", second.ToString());
             Assert.Null(card.GetGPSRecord());
 
             GPSRecord[] fromFile = GPSRecord.LoadFromFile(path);

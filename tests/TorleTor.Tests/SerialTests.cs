@@ -85,8 +85,8 @@ namespace TorleTor.Tests
                 Assert.Equal(0x123, gps.GetDeviceId(7));
                 Assert.True(gps.SetDeviceDelay(7, 30));
                 Assert.Equal(5, gps.GetDeviceDelay(1));
-                Assert.True(gps.SetDeviceTag(7, 1234567));
-                Assert.Equal("1234567", gps.GetDeviceTag(7));
+                Assert.True(gps.SetDeviceTag(7, 1200345));
+                Assert.Equal("1200345", gps.GetDeviceTag(7));
                 Assert.True(gps.SetDeviceVersion(7, 3));
                 Assert.Equal(3, gps.GetDeviceVersion(7));
                 gps.SetAllDevicesDelay(9);
