@@ -90,9 +90,10 @@ namespace TorleTor
 
             rApar = 0; rApc = 0; rCh = 0;
             rCpar = (byte)st;
+            byte[] responseBytes = System.Text.Encoding.GetEncoding(1252).GetBytes(response);
             for (int i = 0; i < response.Length; i++)
             {
-                rCh = System.Text.Encoding.GetEncoding(1252).GetBytes(response.Substring(i, 1))[0];
+                rCh = responseBytes[i];
 
                 if ((rCh & 0xc0) == 0xc0)
                 {
