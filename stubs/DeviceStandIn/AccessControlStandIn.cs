@@ -48,12 +48,14 @@ namespace DeviceStandIn
             Out.WriteLine("card " + card + " recorded");
         }
 
-        /// <summary>The unit's reply frame: each character + 0x60, checksum, B4.</summary>
+        /// <summary>The unit's reply frame: 01 01 01, each character + 0x60, checksum, B4.</summary>
         public static byte[] Reply(string payload)
         {
-            byte[] encoded = payload.Select(c => (byte)(c + 0x60)).ToArray();
-            byte k = (byte)(0xC0 | ((1 ^ encoded.Aggregate(0, (x, b) => x ^ b)) & 0x3F));
-            return new byte[] { 1, 1, 1 }.Concat(encoded).Concat(new[] { k, (byte)0xB4 }).ToArray();
+            var frame = new List<byte> { 1, 1, 1 };
+            frame.AddRange(payload.Select(c => (byte)(c + 0x60)));
+            frame.Add(Terminal.Checksum(frame));
+            frame.Add(0xB4);
+            return frame.ToArray();
         }
 
         /// <summary>Takes one frame off the input and answers it; false when incomplete.</summary>
@@ -71,8 +73,8 @@ namespace DeviceStandIn
                 Noise = null;
                 if (noise == "checksum") frame[end] ^= 0x01;
                 if (noise == "parity") send(Reply("1"));
-                else if (frame[end] != (byte)(0xC0 | (frame.Take(end).Aggregate(0, (x, b) => x ^ b) & 0x3F))) send(Reply("2"));
-                else send(Reply(Handle(new string(frame.Skip(2).Take(end - 2).Select(b => (char)((b & 0x3F) + 0x20)).ToArray()))));
+                else if (frame[end] != Terminal.Checksum(frame.Take(end))) send(Reply("2"));
+                else send(Reply(Handle(Terminal.SixBit(frame.Skip(2).Take(end - 2)))));
             }
             return true;
         }

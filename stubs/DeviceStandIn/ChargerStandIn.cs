@@ -2,7 +2,6 @@
 // section 7): no such device exists on these machines. Charge records and the date-time live in memory.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -57,36 +56,27 @@ namespace DeviceStandIn
                     Out.WriteLine("record released, " + Records.Count + " left");
                     return "G";
                 case 'E':
-                    var pc = new PersianCalendar();
-                    DateTime now = Now;
-                    return Framed(pc.GetYear(now).ToString("0000") + pc.GetMonth(now).ToString("00") + pc.GetDayOfMonth(now).ToString("00") +
-                                  ((int)now.DayOfWeek + 1) + now.ToString("HHmm", CultureInfo.InvariantCulture) + "\r");
+                    return Framed(Date(true) + "\r");
             }
             return null;
         }
 
-        /// <summary>One host connection: each command is one letter sent as one byte (letter - 0x40).</summary>
+        /// <summary>Takes one command off the input and answers it: one letter sent as one byte (letter - 0x40).</summary>
+        public bool Feed(List<byte> input, Action<byte[]> send)
+        {
+            if (input.Count == 0) return false;
+            byte b = input[0];
+            input.RemoveAt(0);
+            if (b == 0 || b >= 0x20) return true;
+            string reply;
+            lock (Sync) reply = Handle((char)(b + 0x40));
+            if (reply != null) send(Terminal.Cp1252.GetBytes(reply));
+            return true;
+        }
+
         public void Serve(Socket socket)
         {
-            var buffer = new byte[1024];
-            try
-            {
-                int n;
-                while ((n = socket.Receive(buffer)) > 0)
-                {
-                    for (int i = 0; i < n; i++)
-                    {
-                        if (buffer[i] == 0 || buffer[i] >= 0x20) continue;
-                        string reply;
-                        lock (Sync) reply = Handle((char)(buffer[i] + 0x40));
-                        if (reply != null) socket.Send(Terminal.Cp1252.GetBytes(reply));
-                    }
-                }
-            }
-            catch (Exception)
-            {
-            }
-            socket.Close();
+            Program.ServeFrames(socket, Feed);
         }
     }
 }

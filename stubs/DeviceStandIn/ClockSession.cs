@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 
 namespace DeviceStandIn
@@ -141,12 +140,10 @@ namespace DeviceStandIn
                 // RS485: address, 0x40|address, 6-bit characters, checksum (11xxxxxx).
                 int end = _in.FindIndex(2, b => (b & 0xC0) == 0xC0);
                 if (end < 0) return false;
-                var sb = new StringBuilder();
-                for (int i = 2; i < end; i++) sb.Append((char)((_in[i] & 0x3F) + 0x20));
+                string cmd = Terminal.SixBit(_in.GetRange(2, end - 2)).TrimEnd('^');
                 Take(end + 1);
                 int address = int.Parse(b0.ToString("X"));
                 if (address != _clock.Address) return true;
-                string cmd = sb.ToString().TrimEnd('^');
                 Reply(cmd, true);
                 return true;
             }

@@ -161,16 +161,6 @@ namespace DeviceStandIn
             Out.WriteLine("card " + card + " presented");
         }
 
-        private string Date()
-        {
-            DateTime now = Now;
-            var pc = new PersianCalendar();
-            string date = Solar
-                ? pc.GetYear(now).ToString("0000") + pc.GetMonth(now).ToString("00") + pc.GetDayOfMonth(now).ToString("00")
-                : now.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
-            return date + ((int)now.DayOfWeek + 1) + now.ToString("HHmm", CultureInfo.InvariantCulture);
-        }
-
         private static byte[] Text(string x, bool rs485)
         {
             return rs485 ? Terminal.F(x) : Terminal.B(x);
@@ -215,7 +205,7 @@ namespace DeviceStandIn
                     case "U":
                         return _userPointer < Memory.Count ? Terminal.R(Memory[_userPointer++]) : null;
                     case "E":
-                        return Terminal.F(Date());
+                        return Terminal.F(Date(Solar));
                     case "G":
                         session.WaitsForTime = true;
                         return Text("!", rs485);

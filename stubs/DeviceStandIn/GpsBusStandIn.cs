@@ -41,7 +41,7 @@ namespace DeviceStandIn
         {
             var frame = new List<byte> { (byte)((address >> 6) & 0x3F), (byte)(0x40 | (address & 0x3F)) };
             frame.AddRange(data.Select(c => (byte)(((c - 0x20) & 0x3F) | 0x80)));
-            frame.Add((byte)((frame.Aggregate(0, (x, b) => x ^ b) & 0x3F) | 0xC0));
+            frame.Add(Terminal.Checksum(frame));
             return frame.ToArray();
         }
 
@@ -54,10 +54,10 @@ namespace DeviceStandIn
             byte[] frame = input.GetRange(0, end + 1).ToArray();
             input.RemoveRange(0, end + 1);
             int address = (frame[0] & 0x3F) << 6 | (frame[1] & 0x3F);
-            string cmd = new string(frame.Skip(2).Take(end - 2).Select(b => (char)((b & 0x3F) + 0x20)).ToArray());
+            string cmd = Terminal.SixBit(frame.Skip(2).Take(end - 2));
             lock (Sync)
             {
-                if (frame[end] != (byte)((frame.Take(end).Aggregate(0, (x, b) => x ^ b) & 0x3F) | 0xC0)) return true;
+                if (frame[end] != Terminal.Checksum(frame.Take(end))) return true;
                 if (address == Broadcast && cmd == "B")
                 {
                     foreach (var t in Trackers) send(Frame(t.Key, t.Value.Id.ToString("X3")));

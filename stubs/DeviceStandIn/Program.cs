@@ -56,7 +56,7 @@ namespace DeviceStandIn
             {
                 if (options.TryGetValue("unit", out value)) unit.Address = int.Parse(value);
                 if (options.TryGetValue("records", out value)) unit.LoadRecords(value);
-                ServeAccessControl(unit, address, port);
+                Accept(address, port, unit.Serve);
                 Console.WriteLine("access-control unit " + unit.Address + " at " + address + ":" + port + ", " + unit.Records.Count + " records");
             }
             else if (mode == "gps")
@@ -169,12 +169,6 @@ namespace DeviceStandIn
             {
             }
             socket.Close();
-        }
-
-        /// <summary>Serves an access-control unit on TCP.</summary>
-        public static void ServeAccessControl(AccessControlStandIn unit, IPAddress address, int port)
-        {
-            Accept(address, port, unit.Serve);
         }
 
         private static void Background(ThreadStart start)

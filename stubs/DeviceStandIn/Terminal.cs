@@ -1,6 +1,7 @@
 // A stand-in for the clock hardware: the frames the clock sends and the terminal character set it
 // shows, written from what the library sends and reads.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
@@ -45,6 +46,18 @@ namespace DeviceStandIn
         public static byte[] B(string x)
         {
             return Cp1252.GetBytes(x + "\r");
+        }
+
+        /// <summary>The RS485 framings' checksum byte (11xxxxxx): the XOR of the bytes before it.</summary>
+        public static byte Checksum(IEnumerable<byte> bytes)
+        {
+            return (byte)(0xC0 | (bytes.Aggregate(0, (x, b) => x ^ b) & 0x3F));
+        }
+
+        /// <summary>The RS485 framings' 6-bit characters back to text.</summary>
+        public static string SixBit(IEnumerable<byte> bytes)
+        {
+            return new string(bytes.Select(b => (char)((b & 0x3F) + 0x20)).ToArray());
         }
 
         /// <summary>Hex nibbles ('0'..'?') back to characters.</summary>
