@@ -15,10 +15,8 @@ namespace TorleTor.Tests
         {
             string ip = Devices.NextAddress();
             unit = new AccessControlStandIn { Address = 37, Out = TextWriter.Null };
-            string path = Path.GetTempFileName();
-            File.WriteAllLines(path, records);
-            unit.LoadRecords(path);
-            Program.ServeAccessControl(unit, IPAddress.Parse(ip), 1001);
+            unit.LoadRecords(Devices.WriteFile(records));
+            Program.Accept(IPAddress.Parse(ip), 1001, unit.Serve);
             return new AccessControl(Devices.Tcp(ip), 37);
         }
 

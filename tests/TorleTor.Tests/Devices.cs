@@ -20,15 +20,21 @@ namespace TorleTor.Tests
             return "127.0.1." + Interlocked.Increment(ref _next);
         }
 
+        /// <summary>A temporary file holding the given lines.</summary>
+        public static string WriteFile(params string[] lines)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllLines(path, lines);
+            return path;
+        }
+
         /// <summary>A clock stand-in with the given records file lines, its date 2024-03-20 10:00.</summary>
         public static ClockStandIn Clock(out string ip, out TibboStandIn module, params string[] records)
         {
             ip = NextAddress();
             var clock = new ClockStandIn { Out = TextWriter.Null };
             clock.Now = new DateTime(2024, 3, 20, 10, 0, 0);
-            string path = Path.GetTempFileName();
-            File.WriteAllLines(path, records);
-            clock.LoadRecords(path);
+            clock.LoadRecords(WriteFile(records));
             module = Program.ServeClock(clock, System.Net.IPAddress.Parse(ip), 1001);
             return clock;
         }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using TorleTor;
 using Xunit;
@@ -9,7 +8,7 @@ namespace TorleTor.Tests
     public class RecordFileTests
     {
         // A record body with its XOR (over the body) as two hex digits, behind a 3-char header.
-        private static string Gps(string body)
+        internal static string Gps(string body)
         {
             return "@@@" + body + body.Aggregate(0, (x, c) => x ^ c).ToString("X2");
         }
@@ -20,17 +19,10 @@ namespace TorleTor.Tests
             return "@@@" + body + (char)body.Aggregate(0, (x, c) => x ^ c) + "~";
         }
 
-        private static string WriteFile(params string[] lines)
-        {
-            string path = Path.GetTempFileName();
-            File.WriteAllLines(path, lines);
-            return path;
-        }
-
         [Fact]
         public void BusMemoryCardGivesEachRecordThenNull()
         {
-            string path = WriteFile(Bus("000012349902130830" + "0000F4010700"), "@@@garbage", Bus("000056789801021715" + "0000E8030200"));
+            string path = Devices.WriteFile(Bus("000012349902130830" + "0000F4010700"), "@@@garbage", Bus("000056789801021715" + "0000E8030200"));
             var card = new BusMMC { FileName = path };
 
             BusMMCRecord first = card.GetBusRecord();
@@ -46,7 +38,7 @@ namespace TorleTor.Tests
         [Fact]
         public void GpsMemoryCardAndFileGiveTheSameRecordsAndTheirDistance()
         {
-            string path = WriteFile(Gps("00000001083035412345051234567030525"), "not a record", Gps("00000001171536412345051234567030525"));
+            string path = Devices.WriteFile(Gps("00000001083035412345051234567030525"), "not a record", Gps("00000001171536412345051234567030525"));
             var card = new GPSMMC { FileName = path };
 
             GPSRecord first = card.GetGPSRecord();

@@ -61,11 +61,6 @@ namespace TorleTor.Tests
             }
         }
 
-        private static string Gps(string body)
-        {
-            return "@@@" + body + body.Aggregate(0, (x, c) => x ^ c).ToString("X2");
-        }
-
         [Fact]
         public void GpsTrackersAreFoundSetAndRead()
         {
@@ -73,8 +68,8 @@ namespace TorleTor.Tests
             var bus = new GpsBusStandIn { Out = System.IO.TextWriter.Null };
             bus.Trackers[1] = new Tracker { Id = 1, Delay = 5 };
             bus.Trackers[7] = new Tracker { Id = 7 };
-            bus.Trackers[7].Records.Add(Gps("00000007083035412345051234567030525"));
-            bus.Trackers[7].Records.Add(Gps("00000007084535412345051234567030525"));
+            bus.Trackers[7].Records.Add(RecordFileTests.Gps("00000007083035412345051234567030525"));
+            bus.Trackers[7].Records.Add(RecordFileTests.Gps("00000007084535412345051234567030525"));
             Program.Accept(System.Net.IPAddress.Parse(ip), 1001, bus.Serve);
             using (Devices.SerialPort(23, ip, 1001))
             {
@@ -110,9 +105,7 @@ namespace TorleTor.Tests
         {
             string ip = Devices.NextAddress();
             var charger = new ChargerStandIn { Out = System.IO.TextWriter.Null, Now = new DateTime(2025, 5, 3, 8, 30, 0) };
-            string path = System.IO.Path.GetTempFileName();
-            System.IO.File.WriteAllLines(path, new[] { "1234 4444 77 500 99 02 13 08 30" });
-            charger.LoadRecords(path);
+            charger.LoadRecords(Devices.WriteFile("1234 4444 77 500 99 02 13 08 30"));
             Program.Accept(System.Net.IPAddress.Parse(ip), 1001, charger.Serve);
             using (Devices.SerialPort(24, ip, 1001))
             {
