@@ -137,7 +137,7 @@ namespace TorleTor
         {
             return "Ticket Id:" + this.ID + ", Seller Id:" + this.SellerId + 
                 ",Charge Value :" + this.ChargeValue + 
-                ",Old Value :" + this.OldValue +",DateTime:"+ this.DateTime.ToString("yyyy/MM/dd,hh:mm:ss");
+                ",Old Value :" + this.OldValue +",DateTime:"+ this.DateTime.ToString("yyyy/MM/dd,HH:mm:ss");
         }
     }
 }

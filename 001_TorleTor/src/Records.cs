@@ -126,7 +126,7 @@ namespace TorleTor
                 + ",Charge Card Id:" + this.ChargeCardId.ToString()
                 + ", Seller Id:" + this.SellerId.ToString()
                 + ",Charge Value :" + this.ChargeValue.ToString()
-                + ",DateTime:" + this.DateTime.ToString("yy/MM/dd,hh:mm");
+                + ",DateTime:" + this.DateTime.ToString("yy/MM/dd,HH:mm");
         }
 
     }

@@ -105,7 +105,7 @@ namespace TorleTor.Tests
         {
             string ip = Devices.NextAddress();
             var charger = new ChargerStandIn { Out = System.IO.TextWriter.Null, Now = new DateTime(2025, 5, 3, 8, 30, 0) };
-            charger.LoadRecords(Devices.WriteFile("1234 4444 77 500 99 02 13 08 30"));
+            charger.LoadRecords(Devices.WriteFile("1234 4444 77 500 99 02 13 14 07"));
             Program.Accept(System.Net.IPAddress.Parse(ip), 1001, charger.Serve);
             using (Devices.SerialPort(24, ip, 1001))
             {
@@ -114,7 +114,7 @@ namespace TorleTor.Tests
                 Assert.False(bus.IsEmpty());
                 var record = (BusChargeRecord)bus.GetRecord();
                 Assert.Equal(new long[] { 1234, 4444, 77, 500 }, new[] { record.ID, record.ChargeCardId, record.SellerId, record.ChargeValue });
-                Assert.Equal(new DateTime(2020, 5, 2, 8, 30, 0), record.DateTime);
+                Assert.Equal("Ticket Id:1234,Charge Card Id:4444, Seller Id:77,Charge Value :500,DateTime:20/05/02,14:07", record.ToString());
                 bus.NextRecord();
                 Assert.True(bus.IsEmpty());
                 Assert.Equal(new DateTime(2025, 5, 3, 8, 30, 0), bus.GetDateTime());
@@ -127,20 +127,21 @@ namespace TorleTor.Tests
             string ip = Devices.NextAddress();
             var charger = new ChargerStandIn { Out = System.IO.TextWriter.Null, Parkometer = true };
             charger.Records.Add("D:1404/02/13T:08:30:15S:12345M:77CC:50000L:1000#");
-            charger.Records.Add("D:1404/02/14T:09:00:00S:222M:78CC:20000L:0#");
+            charger.Records.Add("D:1404/02/14T:23:59:00S:222M:78CC:20000L:0#");
             Program.Accept(System.Net.IPAddress.Parse(ip), 1001, charger.Serve);
             using (Devices.SerialPort(25, ip, 1001))
             {
                 var meter = new ParkometerCardCharger(ConnectionFactory.CreateSerialConnection(25, 115200, Parity.None, 1500, 1000, 0));
-                var ids = new List<long>();
+                var lines = new List<string>();
                 while (!meter.IsEmpty())
                 {
-                    var record = (ParkometerChargeRecord)meter.GetRecord();
-                    ids.Add(record.ID);
+                    lines.Add(meter.GetRecord().ToString());
                     meter.NextRecord();
                 }
 
-                Assert.Equal(new long[] { 12345, 222 }, ids);
+                Assert.Equal(2, lines.Count);
+                Assert.StartsWith("Ticket Id:12345,", lines[0]);
+                Assert.Equal("Ticket Id:222, Seller Id:78,Charge Value :20000,Old Value :0,DateTime:2025/05/04,23:59:00", lines[1]);
             }
         }
     }
