@@ -36,27 +36,22 @@ namespace DeviceStandIn
             }
         }
 
-        private static string Framed(string body)
-        {
-            return "\x01\x01\x01" + body;
-        }
-
-        private string Handle(char cmd)
+        private byte[] Handle(char cmd)
         {
             switch (cmd)
             {
                 case 'A':
-                    return Records.Count == 0 ? "1" : "0";
+                    return Terminal.Cp1252.GetBytes(Records.Count == 0 ? "1" : "0");
                 case 'C':
                     if (Records.Count == 0) return null;
-                    if (Parkometer) return Records[0].PadRight(70);
-                    return Framed(Records[0] + (char)Records[0].Aggregate(0, (x, c) => x ^ c) + "\r");
+                    if (Parkometer) return Terminal.Cp1252.GetBytes(Records[0].PadRight(70));
+                    return Terminal.R(Records[0]);
                 case 'I':
                     if (Records.Count > 0) Records.RemoveAt(0);
                     Out.WriteLine("record released, " + Records.Count + " left");
-                    return "G";
+                    return Terminal.Cp1252.GetBytes("G");
                 case 'E':
-                    return Framed(Date(true) + "\r");
+                    return Terminal.Cp1252.GetBytes("\x01\x01\x01" + Date(true) + "\r");
             }
             return null;
         }
@@ -68,9 +63,9 @@ namespace DeviceStandIn
             byte b = input[0];
             input.RemoveAt(0);
             if (b == 0 || b >= 0x20) return true;
-            string reply;
+            byte[] reply;
             lock (Sync) reply = Handle((char)(b + 0x40));
-            if (reply != null) send(Terminal.Cp1252.GetBytes(reply));
+            if (reply != null) send(reply);
             return true;
         }
 

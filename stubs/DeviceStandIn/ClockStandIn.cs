@@ -148,11 +148,9 @@ namespace DeviceStandIn
         /// <summary>A card shown to the clock: its PC-check record goes to the host.</summary>
         public void PresentCard(long card)
         {
-            DateTime now = Now;
-            var pc = new PersianCalendar();
-            int month = Solar ? pc.GetMonth(now) : now.Month, day = Solar ? pc.GetDayOfMonth(now) : now.Day;
-            byte[] record = Terminal.C(Address.ToString("00") + card.ToString("00000000") + month.ToString("00") +
-                                       day.ToString("00") + now.ToString("HHmm") + "0003");
+            // The date stamp is yyyyMMdd, day of the week, HHmm: the record takes MMdd and HHmm.
+            string date = Date(Solar);
+            byte[] record = Terminal.C(Address.ToString("00") + card.ToString("00000000") + date.Substring(4, 4) + date.Substring(9) + "0003");
             lock (Sync)
             {
                 if (_push != null) _push(record);
