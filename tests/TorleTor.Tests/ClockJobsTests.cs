@@ -122,7 +122,7 @@ namespace TorleTor.Tests
             Assert.Equal("DS01", module.DeviceName);
         }
 
-        private static RestaurantClock Restaurant(ClockStandIn device, string ip, ProtocolType protocol = ProtocolType.RS485)
+        private static RestaurantClock Restaurant(string ip, ProtocolType protocol = ProtocolType.RS485)
         {
             return new RestaurantClock(Devices.Tcp(ip), protocol, 1, ProtocolType.Suprema);
         }
@@ -131,8 +131,8 @@ namespace TorleTor.Tests
         public void RestaurantClockTestsItsConnection()
         {
             string ip;
-            ClockStandIn device = Devices.Clock(out ip);
-            RestaurantClock clock = Restaurant(device, ip, ProtocolType.RS232);
+            Devices.Clock(out ip);
+            RestaurantClock clock = Restaurant(ip, ProtocolType.RS232);
 
             Assert.True(clock.TestConnection());
             Assert.Equal("TA100", clock.GetModel());
@@ -144,7 +144,7 @@ namespace TorleTor.Tests
             string ip;
             ClockStandIn device = Devices.Clock(out ip);
 
-            Assert.True(Restaurant(device, ip).SendValidCards(new List<RestaurantValidList>
+            Assert.True(Restaurant(ip).SendValidCards(new List<RestaurantValidList>
             {
                 new RestaurantValidList("4451742", true, true, true, false, true),
                 new RestaurantValidList("102030", false, false, false, false, false),
@@ -168,7 +168,7 @@ namespace TorleTor.Tests
             day.MealsData[0].StartTime = "11:30";
             day.MealsData[0].EndTime = "13:30";
 
-            Assert.True(Restaurant(device, ip, ProtocolType.RS232).SendDayMealsData(day));
+            Assert.True(Restaurant(ip, ProtocolType.RS232).SendDayMealsData(day));
 
             Assert.Equal("company: رستوران نمونه", device.Received[0]);
             Assert.Equal("day 7 (Saturday)", device.Received[1]);
@@ -187,7 +187,7 @@ namespace TorleTor.Tests
             person[DayOfWeek.Monday].Meal1.ReservedFood = ReservedFood.Food2;
             person[DayOfWeek.Monday].Meal1.Dessert1Reserved = true;
 
-            Assert.True(Restaurant(device, ip).SendWeekReserveList(new List<RestaurantPersonWeekReserveData> { person }));
+            Assert.True(Restaurant(ip).SendWeekReserveList(new List<RestaurantPersonWeekReserveData> { person }));
 
             Assert.StartsWith("reserve card 4451742 meals 1,2 repeat 2: Sun no food / no food; Mon food 2+dessert 1 / no food;",
                               device.Received.Single());
@@ -198,7 +198,7 @@ namespace TorleTor.Tests
         {
             string ip;
             ClockStandIn device = Devices.Clock(out ip);
-            RestaurantClock clock = Restaurant(device, ip);
+            RestaurantClock clock = Restaurant(ip);
 
             WaitForCheck(clock, device, 4451742);
             Assert.True(clock.SetReservePcCheck(true, "کاربر نمونه", "ناهار", new ReserveData(false, ReservedFood.Food1, true, false)));
