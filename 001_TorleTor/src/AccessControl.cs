@@ -352,7 +352,8 @@ namespace TorleTor
 
                 if (numRec > 1 && !AccessControlRecord.TryParse(reply.Substring(22, 19), out _secondRecord))
                 {
-                    ret.BadRecord = reply.Substring(22, 19);
+                    _secondRecord = new AccessControlRecord();
+                    _secondRecord.BadRecord = reply.Substring(22, 19);
                 }
             }
             else

@@ -56,10 +56,10 @@ namespace TorleTor
                 int Day = Convert.ToInt16(Str.Substring(15, 2));
                 int H = Convert.ToInt16(Str.Substring(17, 2));
                 int M = Convert.ToInt16(Str.Substring(19, 2));
-                if (year < 1500 && year > 70)
+                if (year < 1500)
                 {
                     if (year < 1300)
-                        year += 1300;
+                        year += year > 70 ? 1300 : 1400;
                     System.Globalization.PersianCalendar pc = new System.Globalization.PersianCalendar();
                     s.DateTime = pc.ToDateTime(year, Month, Day, H, M, 0, 0);
                 }
@@ -86,7 +86,7 @@ namespace TorleTor
         {
 
             try { result = BusMMCRecord.Parse(s); }
-            catch (InvalidDataInRecordException ex) {throw new InvalidDataInRecordException(ex.Data["RecordRawData"].ToString()); }
+            catch (InvalidDataInRecordException) { result = null; return false; }
             catch(System.Exception) { result = null;  return false; }
             return true;
         }

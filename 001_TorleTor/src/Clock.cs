@@ -125,7 +125,7 @@ namespace TorleTor
             }
             else if ((tickCount < this._lastReadDateTimeTickCount))
             {
-                if ((((0x7fffffff - this._lastReadDateTimeTickCount) + tickCount) >= 0x7530))
+                if (unchecked(tickCount - this._lastReadDateTimeTickCount) >= 0x7530)
                 {
                     mustRead = true;
                 }
@@ -222,6 +222,7 @@ namespace TorleTor
 
                 Logger.Log("Error", TraceEventType.Information, 1, ("Exception generated in Clock class, GetRecord method :" + Environment.NewLine +
                 exception.Message));
+                throw;
             }
             return record;
         }
@@ -1011,7 +1012,7 @@ namespace TorleTor
                     }
                     else if ((newTick < startTick))
                     {
-                        timeIsUp = (((0x7fffffff - startTick) + newTick) >= this._connection.ReadTimeout);
+                        timeIsUp = unchecked(newTick - startTick) >= this._connection.ReadTimeout;
                     }
                     if (timeIsUp)
                     {
@@ -1780,6 +1781,7 @@ namespace TorleTor
                 Logger.Log("Debug", TraceEventType.Information, 1, ("Getting Clock Record Image Try=" + i));
                 if (_connection.SendCommand(cmd))
                 {
+                    data.SetLength(0);
                     bool start = true;
                     success = false;
                     bool checkSumErr = false;
@@ -1836,6 +1838,7 @@ namespace TorleTor
                             break;
                         }
                     }
+                    success |= checkSumErr;
                     if (!success && !checkSumErr)
                         break;
                 }

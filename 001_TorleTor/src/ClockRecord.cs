@@ -99,7 +99,7 @@ namespace TorleTor
                 if (cLen >= 38)
                 {
                     r.ID = Convert.ToInt64(data.Substring(3, 10));
-                    year = Convert.ToInt16(data.Substring(13, 2));
+                    year = Convert.ToInt16(data.Substring(13, 2)) + (clockDateType == DateType.Solar ? new PersianCalendar().GetYear(clockDateTime) : clockDateTime.Year) / 100 * 100;
                     yearOffset = 4;               
                 }
                 else

@@ -206,6 +206,7 @@ namespace TorleTor
             lock (_getResultLock)
             {
                 _operationCanceled = false;
+                _abortRead = false;
                 buffer = null;
                 if (resultLength == 0) resultLength = ReadBufferSize;
 
@@ -259,7 +260,7 @@ namespace TorleTor
                 Array.Copy(_readBuffer, buffer, numBytes);
 
                 if (decodePacket && !Owner.Protocol.DecodePacket(ref buffer)) return string.Empty;
-                Log("Debug", TraceEventType.Information, 1, "Successfully read " + numBytes + " byte(s) =" + Encoding.GetEncoding(1252).GetString(buffer, 0, numBytes < 50 ? numBytes : 50));
+                Log("Debug", TraceEventType.Information, 1, "Successfully read " + numBytes + " byte(s) =" + Encoding.GetEncoding(1252).GetString(buffer, 0, buffer.Length < 50 ? buffer.Length : 50));
                 return Encoding.GetEncoding(1252).GetString(buffer);
             }
         }

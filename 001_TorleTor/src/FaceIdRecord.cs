@@ -45,8 +45,8 @@ namespace TorleTor
                 byte[] b = Convert.FromBase64String(FaceIdUtilities.ExtractTokenData(data, "photo"));
                 MemoryStream ms = new MemoryStream(b);
                 Bitmap photo = new Bitmap(ms);
+                // The bitmap reads from its stream for as long as it lives, so the stream stays open.
                 outRec.Photo = photo;
-                ms.Close();
             }
 
             // Adjust raw data to avoid holding needless memory

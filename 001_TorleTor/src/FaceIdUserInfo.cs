@@ -103,7 +103,7 @@ namespace TorleTor
             sb.Append("name=\"" + this.UserName + "\" ");
             sb.Append("calid=\"" + (this.CalculateID == -1 ? string.Empty : this.CalculateID.ToString()) + "\" ");
             sb.Append("card_num=\"" + this.CardNumber + "\" ");
-            sb.Append("authority=\"0x0\" ");
+            sb.Append("authority=\"" + new[] { "prvg_none", "prvg_user", "prvg_admin", "prvg_adv_admin" }[(int)this.Authority] + "\" ");
             string check = string.Empty;
             if ((this.CheckmethodType & FaceIdCheckmethodType.Card) == FaceIdCheckmethodType.Card)
             {

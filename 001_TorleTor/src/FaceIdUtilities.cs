@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace TorleTor
 {
@@ -47,7 +48,9 @@ namespace TorleTor
         public static string ExtractTokenData(string data, string tokenName, out int index)
         {
             tokenName += "=";
-            index = data.IndexOf(tokenName);
+            // The token must start a word: "id=" is not the end of "dev_id=" or "calid=".
+            Match token = Regex.Match(data, @"\b" + tokenName);
+            index = token.Success ? token.Index : -1;
             if (index == -1)
             {
                 throw new InvalidRecordException(data);

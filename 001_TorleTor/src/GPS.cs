@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace TorleTor
 {
@@ -99,7 +100,7 @@ namespace TorleTor
 
         public override string ToString()
         {
-            return Degree + "*" + Minute + "'" + Second.ToString("F3") + "\"";
+            return Degree + "*" + Minute + "'" + Second.ToString("F3", CultureInfo.InvariantCulture) + "\"";
         }
 
         /// <summary>
@@ -117,13 +118,13 @@ namespace TorleTor
                     int minute = int.Parse(items[0]);
                     if (items[1].Contains("\""))
                         items[1] = items[1].Remove(items[1].Length - 1);
-                    double second = double.Parse(items[1]);
+                    double second = double.Parse(items[1], CultureInfo.InvariantCulture);
                     return new Angel(degree, minute, second);
                 case "BRIRARIA":
                     // Last six digits are minutes as MMmmmm, e.g. "3541.2345" style input
                     // "35412345" gives 35 degrees 41.2345 minutes.
                     degree = int.Parse(s.Substring(0, s.Length - 6));
-                    double decimalMinute = double.Parse(s.Substring(s.Length - 6, 2) + "." + s.Substring(s.Length - 4, 4));
+                    double decimalMinute = double.Parse(s.Substring(s.Length - 6, 2) + "." + s.Substring(s.Length - 4, 4), CultureInfo.InvariantCulture);
                     return new Angel(degree, decimalMinute);
             }
             return null;

@@ -308,6 +308,8 @@ namespace TorleTor
             int st, nd;
             st = NewDeviceTag / 100000;
             nd = NewDeviceTag % 100000;
+            // The command holds two hex digits of the first part and four of the rest.
+            if (st > 0xFF || nd > 0xFFFF) return false;
 
             string tmpStr = _connection.SendCommandAndGetResult(
                             Cmd_SetDeviceTag +

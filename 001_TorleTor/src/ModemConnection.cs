@@ -118,6 +118,11 @@ namespace TorleTor
                 this.Initialized = false;
                 throw new ModemException("Canceled");
             }
+            catch (Exception)
+            {
+                this.Initialized = false;
+                throw;
+            }
             #endregion
             #region First command is ATD(telephoe number) --> ATDT for tone dialing and use ATDP for Pluse dialing
             //Dialing

@@ -169,7 +169,7 @@ namespace TorleTor
             {
                 // پایدار نبودن. اگر آرایه در حال استفاده باشد، ممکن است خطا بدهد O_o
                 lock (_chasbanLiteralsLock)
-                if (chasbanLiterals.Contains(sentence[index + 1]))
+                if ((sentence.Length > (index + 1)) && chasbanLiterals.Contains(sentence[index + 1]))
                 {
                     output = ((char)(inputCharacter - 2)).ToString();
                 }
@@ -201,7 +201,7 @@ namespace TorleTor
             {
                 // پایدار نبودن. اگر آرایه در حال استفاده باشد، ممکن است خطا بدهد O_o
                 lock (_chasbanLiteralsLock)
-                if (chasbanLiterals.Contains(sentence[index + 1]))
+                if ((sentence.Length > (index + 1)) && chasbanLiterals.Contains(sentence[index + 1]))
                 {
                     output = ((char)(inputCharacter - 2)).ToString();
                 }

@@ -62,7 +62,7 @@ namespace TorleTor
                 r.FilterNoises(t, ref s);
                 a[i] = cp.GetString(t, 0, s);
 
-                if (a[i].StartsWith(string.Empty) && IsValidRec(a[i].Substring(3, a[i].Length - 3)))
+                if (a[i].StartsWith(string.Empty) && a[i].Length > 3 && IsValidRec(a[i].Substring(3, a[i].Length - 3)))
                 {
                     ////رکورد کارتی
                     try

@@ -119,11 +119,11 @@ namespace TorleTor
             {
                 result = ParkometerChargeRecord.Parse(data);
             }
-            catch (InvalidDataInRecordException ex)
+            catch (InvalidDataInRecordException)
             {
-                // Parse reports bad input as InvalidDataInRecordException, so this path throws
-                // instead of returning false. Only other exception types lead to a false result.
-                throw new InvalidDataInRecordException(ex.Data["RecordRawData"].ToString());
+                // Parse reports bad input as InvalidDataInRecordException: the result is false.
+                result = null;
+                return false;
             }
             catch (Exception)
             {

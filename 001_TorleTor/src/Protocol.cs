@@ -79,7 +79,7 @@ namespace TorleTor
                 {
                     break;
                 }
-                i += j + 1;
+                i++;
             }
             if (found)
             {

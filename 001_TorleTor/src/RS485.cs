@@ -88,7 +88,7 @@ namespace TorleTor
 
         public override string GetPacketData(string packet)
         {
-            if (string.IsNullOrEmpty(packet)) return String.Empty;
+            if (string.IsNullOrEmpty(packet) || packet.Length < 5) return String.Empty;
             if (packet.StartsWith("") &&
                 IsValidPacket(packet.Substring(3, packet.Length - 4)))
             {

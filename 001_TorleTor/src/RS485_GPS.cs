@@ -47,7 +47,7 @@ namespace TorleTor
             }
             rcvdChecksum = (byte)((rcvdChecksum & 0x3F) | 0xC0);
 
-            if (rcvdChecksum == buffer[i]) return true;
+            if (i < buffer.Length && rcvdChecksum == buffer[i]) return true;
             return false;
         }
     }

@@ -81,12 +81,12 @@ namespace TorleTor
                 int dy = Convert.ToInt16(s.Substring(39, 2));
                 int Hr = Convert.ToInt16(s.Substring(41, 2));
                 int mi = Convert.ToInt16(s.Substring(43, 2));
-                if (yr < 1500 && yr > 70)
+                if (yr < 1500)
                 {
-                    //Add 1300 to a two-digit Persian year
+                    //Add 1300 to a two-digit Persian year above 70, 1400 to one up to 70
                     if (yr < 1300)
                     {
-                        yr += 1300;
+                        yr += yr > 70 ? 1300 : 1400;
                     }
                     PersianCalendar pc = new PersianCalendar();
                     rec.DateTime = pc.ToDateTime(yr, mn, dy, Hr, mi, 0, 0);
@@ -108,9 +108,10 @@ namespace TorleTor
             {
                 result = BusChargeRecord.Parse(s);
             }
-            catch (InvalidDataInRecordException ex)
+            catch (InvalidDataInRecordException)
             {
-                throw new InvalidDataInRecordException(ex.Data["RecordRawData"].ToString());
+                result = null;
+                return false;
             }
             catch (Exception)
             {

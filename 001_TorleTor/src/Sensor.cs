@@ -576,7 +576,7 @@ namespace TorleTor
         /// <summary>
         /// Builds the image block that the module accepts. It has a 28-byte header of seven 4-byte
         /// little-endian fields, then the pixels, then an end byte equal to 10. For example, an 8×2
-        /// binary image gives 16/8 + 30 = 32 bytes.
+        /// binary image gives 16/8 + 29 = 31 bytes.
         /// </summary>
         private byte[] ConvertToImageData(Bitmap bitmap, ImageFormat imageFormat)
         {
@@ -587,7 +587,7 @@ namespace TorleTor
                 case ImageFormat.Binary:
                     // The Binary format packs 8 pixels per byte. The width must be a multiple of
                     // 8, or GetPixel reads past the right edge.
-                    imageData = new byte[imageSize / 8 + 30];
+                    imageData = new byte[imageSize / 8 + 29];
                     break;
                 case ImageFormat.Gray:
                     imageData = new byte[imageSize + 29];
@@ -853,7 +853,7 @@ namespace TorleTor
                     }
                     else if (currentTickCount < startTickCount)
                     {
-                        timeout = ((Int32.MaxValue - startTickCount) + currentTickCount) >= _connection.ReadTimeout;
+                        timeout = unchecked(currentTickCount - startTickCount) >= _connection.ReadTimeout;
                     }
                     if (timeout)
                     {

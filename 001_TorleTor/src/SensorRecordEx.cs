@@ -47,7 +47,7 @@ namespace TorleTor
 
             var utf8s = Encoding.GetEncoding(1252).GetBytes(data);
 
-            if (utf8s[0] != 0x40 && utf8s[12] != 0x0a)
+            if (utf8s[0] != 0x40 || utf8s[12] != 0x0a)
             {
                 throw new InvalidRecordException(data);
             }

@@ -222,6 +222,7 @@ namespace TorleTor
                 Log("Error", TraceEventType.Information, 1,
                            "Exception during openning connection in SerialConnection class,Connect method:" +
                            Environment.NewLine + ex.Message);
+                throw;
             }
 
         }

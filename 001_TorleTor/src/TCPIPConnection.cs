@@ -132,12 +132,14 @@ namespace TorleTor
                 newSocket.Connect(_host, _port);
                 if (!newSocket.Connected)
                 {
+                    newSocket.Close();
                     newSocket = null;
                 }
             }
             catch (Exception)
             {
                 // ممکن است خطایی که در سول آدرس بافته شود
+                newSocket.Close();
                 newSocket = null;
             }
 
@@ -155,6 +157,7 @@ namespace TorleTor
                         newSocket = tempSocket;
                         break;
                     }
+                    tempSocket.Close();
                 }
             }
 
@@ -189,13 +192,15 @@ namespace TorleTor
         {
             //به روز رسانی پورت در مورد ایجاد ارتباط با تابع
             PortData pData = GetFromActiveSocketsList(IP);
-            if (pData != null)
+            _socket = pData == null ? null : (Socket)pData.Port;
+            if (pData != null && (!IsSocketConnected() || ((IPEndPoint)_socket.RemoteEndPoint).Port != _port))
             {
                 RemoveFromActiveSocketsList(IP);
+                pData = null;
             }
 
             //ایجاد یک پورت داده جدید
-            pData = CreateNewSocket();
+            if (pData == null) pData = CreateNewSocket();
             _portData = pData;
             _portData.AddActiveConnections(this);
 
@@ -384,6 +389,7 @@ namespace TorleTor
             catch (Exception ex)
             {
                 Logger.Log("Debug", TraceEventType.Information, 1, "Exception Generated in TCPIPConnection class, Write method: " + Environment.NewLine + ex.Message);
+                throw;
             }
             #endregion
         }
@@ -566,9 +572,8 @@ namespace TorleTor
                 {
                     try
                     {
-                        tibboDS.Connect(IP);
-                        isOk = true;
-                        break;
+                        isOk = tibboDS.Connect(IP);
+                        if (isOk) break;
                     }
                     catch
                     {
@@ -582,7 +587,7 @@ namespace TorleTor
                     }
                     else if (endTime < startTime)
                     {
-                        timeIsOver = (int.MaxValue - startTime + endTime) >= ReadTimeout;
+                        timeIsOver = unchecked(endTime - startTime) >= ReadTimeout;
                     }
 
                     if (timeIsOver)

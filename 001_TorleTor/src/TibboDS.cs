@@ -149,6 +149,7 @@ namespace TorleTor
                 if (_udpClient != null && _udpClient.Client.Connected)
                     return true;
 
+                Disconnect();
                 _udpClient = new UdpClient();
                 _udpClient.Connect(ipAddress, 32767);
 
@@ -156,7 +157,7 @@ namespace TorleTor
             }
             catch
             {
-                _udpClient = null;
+                Disconnect();
                 return false;
             }
         }
@@ -529,7 +530,7 @@ namespace TorleTor
                     tibboDS.EthernetToSerialBufferOverflowState = DSOverflowState.OverflowDetected;
                     break;
                 default:
-                    tibboDS.DataConnectionStatus = DSDataConnectionStatus.Closed;
+                    tibboDS.EthernetToSerialBufferOverflowState = DSOverflowState.NoOverflow;
                     break;
             }
 
@@ -542,7 +543,7 @@ namespace TorleTor
                     tibboDS.SerialToEthernetBufferOverflowState = DSOverflowState.OverflowDetected;
                     break;
                 default:
-                    tibboDS.DataConnectionStatus = DSDataConnectionStatus.Closed;
+                    tibboDS.SerialToEthernetBufferOverflowState = DSOverflowState.NoOverflow;
                     break;
             }
 

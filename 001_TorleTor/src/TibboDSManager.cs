@@ -25,7 +25,7 @@ namespace TorleTor
         /// <summary>
         /// Sends the echo command to one address and returns the first reply that parses, with
         /// IPAddress set from the sender. It returns null after about 2 s (10 polls of 200 ms) of
-        /// silence or on any socket error. The UdpClient is never closed here.
+        /// silence or on any socket error. The UdpClient is closed on every path.
         /// </summary>
         public static TibboDS GetTibboDSState(IPAddress ipAddress)
         {
@@ -77,49 +77,61 @@ namespace TorleTor
             {
                 return null;
             }
+            finally
+            {
+                udp.Close();
+            }
         }
 
         /// <summary>
         /// Lazy sequence: the broadcast is sent only when enumeration starts. Each parsed reply is
         /// yielded as it arrives, and enumeration ends after about 2 s with no new datagram.
-        /// Unparsable replies are skipped. Socket errors are not caught here.
+        /// Unparsable replies are skipped. Socket errors are not caught here; the UdpClient is
+        /// closed when enumeration ends, stops early or fails.
         /// </summary>
         public static IEnumerable<TibboDS> ActiveDevices(IPAddress broadcastAddress)
         {
             Encoding encoding = System.Text.Encoding.GetEncoding(1252); // Latin-1
             UdpClient udp = new UdpClient();
-            udp.EnableBroadcast = true;
-            IPEndPoint groupEP = new IPEndPoint(broadcastAddress, 32767);
-
-            byte[] buffer = encoding.GetBytes(BroadcastEchoCommand);
-            udp.Send(buffer, buffer.Length, groupEP);
-
-            while (true)
+            try
             {
-                int retryCout = 0;
-                while (udp.Available == 0)
+                udp.EnableBroadcast = true;
+                IPEndPoint groupEP = new IPEndPoint(broadcastAddress, 32767);
+
+                byte[] buffer = encoding.GetBytes(BroadcastEchoCommand);
+                udp.Send(buffer, buffer.Length, groupEP);
+
+                while (true)
                 {
-                    if (udp.Available == 0)
+                    int retryCout = 0;
+                    while (udp.Available == 0)
                     {
-                        retryCout++;
-                        if (retryCout >= MaxRetryCout)
+                        if (udp.Available == 0)
                         {
-                            yield break;
+                            retryCout++;
+                            if (retryCout >= MaxRetryCout)
+                            {
+                                yield break;
+                            }
                         }
+                        Thread.Sleep(200);
+                        Application.DoEvents();
                     }
-                    Thread.Sleep(200);
+
+                    buffer = udp.Receive(ref groupEP);
+
+                    TibboDS ds;
+                    if (TibboDS.TryPars(encoding.GetString(buffer), out ds))
+                    {
+                        ds.IPAddress = groupEP.Address.ToString();
+                        yield return ds;
+                    }
                     Application.DoEvents();
                 }
-
-                buffer = udp.Receive(ref groupEP);
-
-                TibboDS ds;
-                if (TibboDS.TryPars(encoding.GetString(buffer), out ds))
-                {
-                    ds.IPAddress = groupEP.Address.ToString();
-                    yield return ds;
-                }
-                Application.DoEvents();
+            }
+            finally
+            {
+                udp.Close();
             }
         }
 

@@ -608,9 +608,9 @@ namespace BRIRARIAClockDemo
         {
             // The dialog's selection is copied into the IP box only when it closes with OK. Cancel
             // leaves the box unchanged.
-            FrmActiveNetworkModules frmActiveNetwork = new FrmActiveNetworkModules();
-            if (frmActiveNetwork.ShowDialog() == DialogResult.OK)
-                IPAdressTextBox.Text = frmActiveNetwork.GetSelectedIPAddress();
+            using (FrmActiveNetworkModules frmActiveNetwork = new FrmActiveNetworkModules())
+                if (frmActiveNetwork.ShowDialog() == DialogResult.OK)
+                    IPAdressTextBox.Text = frmActiveNetwork.GetSelectedIPAddress();
         }
 
         /// <summary>

@@ -97,6 +97,9 @@ namespace DeviceStandIn
         /// <summary>The photo of a record, by its place in Memory.</summary>
         public readonly Dictionary<int, byte[]> Images = new Dictionary<int, byte[]>();
 
+        /// <summary>How many of the next photo replies a bad line spoils (their first block's byte sum).</summary>
+        public int SpoiledImages;
+
         private readonly List<string> _alarm = new List<string>();
 
         public bool PcCheck;
@@ -354,6 +357,11 @@ namespace DeviceStandIn
                 block[3] = (byte)(len >> 8);
                 Array.Copy(image, at, block, 4, len);
                 block[len + 4] = (byte)block.Take(len + 4).Sum(b => b);
+                if (seq == 0 && SpoiledImages > 0)
+                {
+                    SpoiledImages--;
+                    block[len + 4] ^= 0xFF;
+                }
                 blocks.AddRange(block);
                 if (len < 506) break;
             }

@@ -98,13 +98,19 @@ namespace DeviceStandIn
         public byte[] Image(int finger)
         {
             int format = Parameters[0x6C] - 0x30;
-            int pixels = Width * Height, length = format == 0 ? pixels : format == 1 ? pixels / 8 : pixels / 2;
+            int pixels = Width * Height, length = PixelBytes(format, pixels);
             var image = new byte[28 + length];
             foreach (var field in new[] { Width, Height, 0, 0, format, pixels, 0 }.Select((v, i) => new { v, i }))
                 BitConverter.GetBytes(field.v).CopyTo(image, field.i * 4);
             var random = new Random(finger);
             for (int i = 28; i < image.Length; i++) image[i] = (byte)random.Next(256);
             return image;
+        }
+
+        /// <summary>The bytes of an image's pixels by its format: 0 gray, 1 binary, 2 gray 4-bit.</summary>
+        private static int PixelBytes(int format, int pixels)
+        {
+            return format == 0 ? pixels : format == 1 ? pixels / 8 : pixels / 2;
         }
 
         /// <summary>A template made from an image's pixels.</summary>
@@ -293,6 +299,8 @@ namespace DeviceStandIn
         {
             byte cmd = p[1], flag = p[10];
             int param = BitConverter.ToInt32(p, 2);
+            if (cmd == 0x06 && data.Length != 28 + PixelBytes(BitConverter.ToInt32(data, 16), BitConverter.ToInt32(data, 20)))
+                return Packet(cmd, param, 0, 0x82);
             if (cmd == 0x06) return Enroll(cmd, Id(param), flag, Template(data));
             if (cmd == 0x07) return Enroll(cmd, Id(param), flag, data);
             ModuleUser user;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using DeviceStandIn;
 using TorleTor;
@@ -122,11 +123,16 @@ namespace TorleTor.Tests
         public void BadRecordIsKeptRaw()
         {
             AccessControlStandIn unit;
-            AccessControl door = Connect(out unit, "12345 1 13 40 08 30");
+            AccessControl door = Connect(out unit, "12345 1 13 40 08 30", "222 2 05 03 09 00", "333 1 05 04 10 15", "444 1 13 40 08 30");
+            var records = new List<AccessControlRecord>();
+            for (int i = 0; i < 4; i++)
+            {
+                records.Add((AccessControlRecord)door.GetRecord());
+                door.NextRecord();
+            }
 
-            var record = (AccessControlRecord)door.GetRecord();
-
-            Assert.Equal("0001234500113400830", record.BadRecord);
+            Assert.Equal(new[] { "0001234500113400830", null, null, "0000044400113400830" }, records.Select(r => r.BadRecord));
+            Assert.Equal(333, records[2].ID);
         }
 
         [Fact]

@@ -32,6 +32,22 @@ namespace TorleTor.Tests
             Assert.Equal("TA100", clock.GetModel());
             Assert.Equal("V: 2.80", clock.GetFirmwareVersion());
             Assert.Equal(new DateTime(2024, 3, 20, 10, 0, 0), clock.GetDateTime());
+            // An abort ends the read it meets; later reads run in full.
+            clock.AbortRead();
+            Assert.Equal("TA100", clock.GetModel());
+        }
+
+        [Fact]
+        public void TwoConnectionsToOneClockShareItsLine()
+        {
+            string ip;
+            Devices.Clock(out ip, Records);
+            Connection line = Devices.Tcp(ip);
+            new Clock(line, ProtocolType.RS485, 1, ProtocolType.Suprema);
+
+            line.SendCommand("X");
+            Devices.Tcp(ip).Connect();
+            Assert.Contains("TA100", line.GetResult("\r"));
         }
 
         [Theory]

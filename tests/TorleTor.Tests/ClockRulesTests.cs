@@ -18,7 +18,7 @@ namespace TorleTor.Tests
         }
 
         [Fact]
-        public void ShortRecordTakesTheClockYearOrTheOneBeforeAcrossNewYear()
+        public void RecordTakesTheClockYearOrTheOneBeforeAcrossNewYearOrTheClockCentury()
         {
             string december = Record("00001234122017001302B");
 
@@ -26,6 +26,25 @@ namespace TorleTor.Tests
             Assert.Equal(new DateTime(2024, 12, 20, 17, 0, 0), ClockRecord.Parse(december, new DateTime(2024, 12, 25), DateType.Christ, false).DateTime);
             // Solar: month 12 (Esfand) read in month 1 (Farvardin) 1403 belongs to 1402.
             Assert.Equal(new DateTime(2024, 3, 10, 17, 0, 0), ClockRecord.Parse(december, new DateTime(2024, 3, 25), DateType.Solar, false).DateTime);
+            // A long record holds a two-digit year: the century is the clock's.
+            Assert.Equal(new DateTime(2023, 12, 20, 17, 0, 0), ClockRecord.Parse(Record("0000001234" + "23122017001302B" + "00000000"), new DateTime(2024, 1, 5), DateType.Christ, false).DateTime);
+            Assert.Equal(new DateTime(2024, 3, 10, 17, 0, 0), ClockRecord.Parse(Record("0000001234" + "02122017001302B" + "00000000"), new DateTime(2024, 3, 25), DateType.Solar, false).DateTime);
+        }
+
+        [Fact]
+        public void RepliesAreCutFromTheirNoiseAndShortOnesRefused()
+        {
+            byte[] reply = Terminal.Cp1252.GetBytes("OOK");
+            int length = reply.Length;
+            new RS485().FilterNoises(reply, ref length);
+            Assert.Equal("OK", Terminal.Cp1252.GetString(reply, 0, length));
+
+            Assert.Equal(string.Empty, new RS485().GetPacketData("OK"));
+            byte[] truncated = { 0x41, 0x42 };
+            Assert.False(new RS485_GPS().DecodePacket(ref truncated));
+            Assert.Throws<InvalidRecordException>(() => SensorRecordEx.Parse("@" + new string('\0', 12)));
+            // PC-check records may come one a line: the piece after the last CR is no record.
+            Assert.Single(PCCheckRecord.Parse(1, Terminal.Cp1252.GetString(Terminal.C("01000012340320100000" + "03")) + "\r", new DateTime(2024, 3, 20), DateType.Christ));
         }
 
         [Fact]

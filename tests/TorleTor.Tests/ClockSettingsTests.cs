@@ -159,6 +159,10 @@ namespace TorleTor.Tests
             Assert.True(clock.SendSpecialMessage("4451742", "سلام\nعلی"));
             Assert.Equal("HELLO 12", device.Messages[1234]);
             Assert.Equal("سلام\nعلی", device.Messages[4451742]);
+            // A word of one letter that joins to the next, at the start of the message.
+            Assert.True(clock.SendSpecialMessage("5", "ع ی"));
+            Assert.True(clock.SendSpecialMessage("6", "ی ع"));
+            Assert.Equal("ی ع", device.Messages[6]);
             Assert.True(clock.ClearAllSpecialMessages());
             Assert.Empty(device.Messages);
         }
@@ -193,8 +197,12 @@ namespace TorleTor.Tests
             Program.ServeClock(device, System.Net.IPAddress.Parse(ip), 1001);
             var clock = new Clock(Devices.Tcp(ip), ProtocolType.RS485, 1, ProtocolType.Suprema) { GetRecordIoImagesState = ClockGetIoImagesState.All };
 
+            // A bad block is read again; a photo still bad at the last try is none.
+            device.SpoiledImages = 1;
             ClockRecord first = (ClockRecord)clock.GetRecord();
             Assert.Equal(photo, first.ImageData.ToArray());
+            device.SpoiledImages = 3;
+            Assert.Null(((ClockRecord)clock.GetRecord()).ImageData);
 
             clock.GetRecordIoImagesState = ClockGetIoImagesState.None;
             var ids = new List<long>();

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using TorleTor;
 using Xunit;
 
@@ -22,7 +24,8 @@ namespace TorleTor.Tests
         [Fact]
         public void BusMemoryCardGivesEachRecordThenNull()
         {
-            string path = Devices.WriteFile(Bus("000012349902130830" + "0000F4010700"), "@@@garbage", Bus("000056789801021715" + "0000E8030200"));
+            string path = Devices.WriteFile(Bus("000012349902130830" + "0000F4010700"), "@@@garbage", Bus("000077770302130830" + "0000F4010700"),
+                                            Bus("000088880313400830" + "0000F4010700"), Bus("000056789801021715" + "0000E8030200"));
             var card = new BusMMC { FileName = path };
 
             BusMMCRecord first = card.GetBusRecord();
@@ -31,6 +34,8 @@ namespace TorleTor.Tests
             Assert.Equal(500, first.TicketValue);
             Assert.Equal(7, first.ClockNo);
             Assert.Null(card.GetBusRecord());
+            Assert.Equal(new DateTime(2024, 5, 2, 8, 30, 0), card.GetBusRecord().DateTime); // 1403/02/13
+            Assert.Null(card.GetBusRecord()); // month 13, day 40
             Assert.Equal("ID:5678,DateTime:19/03/22,17:15,TicketValue:1000,ClockNo:2", card.GetRecord());
             Assert.Equal(string.Empty, card.GetRecord());
         }
@@ -41,7 +46,11 @@ namespace TorleTor.Tests
             string path = Devices.WriteFile(Gps("00000001083035412345051234567030525"), "not a record", Gps("00000001171536412345051234567030525"));
             var card = new GPSMMC { FileName = path };
 
+            // Minutes are read with a decimal point whatever the culture.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
             GPSRecord first = card.GetGPSRecord();
+            Thread.CurrentThread.CurrentCulture = culture;
             Assert.Equal(1, first.ID);
             Assert.Equal(new DateTime(2025, 5, 3, 8, 30, 0), first.DateTime);
             Assert.Equal(35.68724, first.Geolocation.North.RealAngel, 4);
@@ -65,6 +74,7 @@ namespace TorleTor.Tests
 
             FaceIdUserInfo again = FaceIdUserInfo.Parse(user.ToString());
             Assert.Equal(7, again.Id);
+            Assert.Equal(FaceIdAuthority.CommonAdministrator, again.Authority);
             Assert.Equal("Sara", again.UserName);
             Assert.Equal("123", again.CardNumber);
             Assert.Equal(FaceIdCheckmethodType.Card | FaceIdCheckmethodType.Face, again.CheckmethodType);
@@ -77,7 +87,8 @@ namespace TorleTor.Tests
             Assert.Equal("Ali", face.UserName);
             Assert.Equal(FaceIdCheckmethodType.Face, face.FaceIdCheckmethodType);
 
-            FaceIdRecord card = FaceIdRecord.Parse("<Event time=\"2024-03-16 17:05:00\" id=\"99\" name=\"Reza\" type=\"card\">");
+            FaceIdRecord card = FaceIdRecord.Parse("<Event time=\"2024-03-16 17:05:00\" dev_id=\"3\" id=\"99\" name=\"Reza\" type=\"card\">");
+            Assert.Equal(99, card.ID);
             Assert.Equal(FaceIdCheckmethodType.Card, card.FaceIdCheckmethodType);
             Assert.Equal(IOType.None, card.IOType);
             Assert.Throws<InvalidRecordException>(() => FaceIdRecord.Parse(""));

@@ -88,7 +88,8 @@ namespace TorleTor.Tests
             var bitmap = new Bitmap(FingerprintModule.Width, FingerprintModule.Height);
             using (Graphics g = Graphics.FromImage(bitmap)) g.FillEllipse(Brushes.Gray, 10, 10, 60, 40);
             Assert.Equal(ScanState.Success, sensor.EnrollByImage(40, EnrollOptions.Add_New, bitmap, TorleTor.ImageFormat.Gray).ScanState);
-            Assert.Equal(new[] { 1, 12, 30, 40 }, module.Users.Keys);
+            Assert.Equal(ScanState.Success, sensor.EnrollByImage(41, EnrollOptions.Add_New, bitmap, TorleTor.ImageFormat.Binary).ScanState);
+            Assert.Equal(new[] { 1, 12, 30, 40, 41 }, module.Users.Keys);
         }
 
         [Fact]

@@ -80,6 +80,7 @@ namespace TorleTor.Tests
                 Assert.Equal(0x123, gps.GetDeviceId(7));
                 Assert.True(gps.SetDeviceDelay(7, 30));
                 Assert.Equal(5, gps.GetDeviceDelay(1));
+                Assert.False(gps.SetDeviceTag(7, 1270000)); // 70000 needs five hex digits
                 Assert.True(gps.SetDeviceTag(7, 1200345));
                 Assert.Equal("1200345", gps.GetDeviceTag(7));
                 Assert.True(gps.SetDeviceVersion(7, 3));
@@ -119,6 +120,12 @@ namespace TorleTor.Tests
                 Assert.True(bus.IsEmpty());
                 Assert.Equal(new DateTime(2025, 5, 3, 8, 30, 0), bus.GetDateTime());
             }
+
+            // The records of 1403 (year 03), and one whose month and day cannot be.
+            BusChargeRecord later, bad;
+            Assert.True(BusChargeRecord.TryParse(Terminal.Cp1252.GetString(Terminal.R("00005678" + "00004444" + "00000077" + "000001F4" + "0302130830")), out later));
+            Assert.Equal(new DateTime(2024, 5, 2, 8, 30, 0), later.DateTime);
+            Assert.False(BusChargeRecord.TryParse(Terminal.Cp1252.GetString(Terminal.R("00005678" + "00004444" + "00000077" + "000001F4" + "0313400830")), out bad));
         }
 
         [Fact]
@@ -142,6 +149,8 @@ namespace TorleTor.Tests
                 Assert.Equal(2, lines.Count);
                 Assert.StartsWith("Ticket Id:12345,", lines[0]);
                 Assert.Equal("Ticket Id:222, Seller Id:78,Charge Value :20000,Old Value :0,DateTime:2025/05/04,23:59:00", lines[1]);
+                ParkometerChargeRecord bad;
+                Assert.False(ParkometerChargeRecord.TryParse("D:1404/13/40T:08:30:15S:1M:2CC:3L:4#", out bad));
             }
         }
     }
