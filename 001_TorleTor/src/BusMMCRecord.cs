@@ -86,7 +86,6 @@ namespace TorleTor
         {
 
             try { result = BusMMCRecord.Parse(s); }
-            catch (InvalidDataInRecordException) { result = null; return false; }
             catch(System.Exception) { result = null;  return false; }
             return true;
         }

@@ -1839,7 +1839,7 @@ namespace TorleTor
                         }
                     }
                     success |= checkSumErr;
-                    if (!success && !checkSumErr)
+                    if (!success)
                         break;
                 }
             }

@@ -119,14 +119,9 @@ namespace TorleTor
             {
                 result = ParkometerChargeRecord.Parse(data);
             }
-            catch (InvalidDataInRecordException)
-            {
-                // Parse reports bad input as InvalidDataInRecordException: the result is false.
-                result = null;
-                return false;
-            }
             catch (Exception)
             {
+                // Parse reports bad input as InvalidDataInRecordException: the result is false.
                 result = null;
                 return false;
             }

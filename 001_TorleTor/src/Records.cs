@@ -108,11 +108,6 @@ namespace TorleTor
             {
                 result = BusChargeRecord.Parse(s);
             }
-            catch (InvalidDataInRecordException)
-            {
-                result = null;
-                return false;
-            }
             catch (Exception)
             {
                 result = null;

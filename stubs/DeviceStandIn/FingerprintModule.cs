@@ -299,9 +299,9 @@ namespace DeviceStandIn
         {
             byte cmd = p[1], flag = p[10];
             int param = BitConverter.ToInt32(p, 2);
-            if (cmd == 0x06 && data.Length != 28 + PixelBytes(BitConverter.ToInt32(data, 16), BitConverter.ToInt32(data, 20)))
-                return Packet(cmd, param, 0, 0x82);
-            if (cmd == 0x06) return Enroll(cmd, Id(param), flag, Template(data));
+            if (cmd == 0x06)
+                return data.Length != 28 + PixelBytes(BitConverter.ToInt32(data, 16), BitConverter.ToInt32(data, 20))
+                    ? Packet(cmd, param, 0, 0x82) : Enroll(cmd, Id(param), flag, Template(data));
             if (cmd == 0x07) return Enroll(cmd, Id(param), flag, data);
             ModuleUser user;
             if (!Users.TryGetValue(Id(param), out user)) return Packet(cmd, param, 0, 0x69);

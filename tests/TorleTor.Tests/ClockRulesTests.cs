@@ -12,7 +12,7 @@ namespace TorleTor.Tests
     /// <summary>The rules the clock's jobs rest on: record years, bad records, refused replies.</summary>
     public class ClockRulesTests
     {
-        private static string Record(string x)
+        internal static string Record(string x)
         {
             return Terminal.Cp1252.GetString(Terminal.R(x));
         }

@@ -123,9 +123,9 @@ namespace TorleTor.Tests
 
             // The records of 1403 (year 03), and one whose month and day cannot be.
             BusChargeRecord later, bad;
-            Assert.True(BusChargeRecord.TryParse(Terminal.Cp1252.GetString(Terminal.R("00005678" + "00004444" + "00000077" + "000001F4" + "0302130830")), out later));
+            Assert.True(BusChargeRecord.TryParse(ClockRulesTests.Record("00005678" + "00004444" + "00000077" + "000001F4" + "0302130830"), out later));
             Assert.Equal(new DateTime(2024, 5, 2, 8, 30, 0), later.DateTime);
-            Assert.False(BusChargeRecord.TryParse(Terminal.Cp1252.GetString(Terminal.R("00005678" + "00004444" + "00000077" + "000001F4" + "0313400830")), out bad));
+            Assert.False(BusChargeRecord.TryParse(ClockRulesTests.Record("00005678" + "00004444" + "00000077" + "000001F4" + "0313400830"), out bad));
         }
 
         [Fact]
