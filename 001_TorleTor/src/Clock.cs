@@ -15,9 +15,9 @@ namespace TorleTor
     public class Clock : Device
     {
         private const int MaxBadRecordRetryCount = 3;
-        private const int SensorModeBaudrate = 0xe100;
-        private const int ClockModeBaudrate = 0x2580;
-        private const int MustReadDateTimeTickCount = 0x7530;
+        private const int SensorModeBaudrate = 57600;
+        private const int ClockModeBaudrate = 9600;
+        private const int MustReadDateTimeTickCount = 30000;
 
         private const int MaxImagePacketSize = 506;
         private bool _pcToFpm;
@@ -45,7 +45,7 @@ namespace TorleTor
         {
             add
             {
-                this._progressChanged = (ProgressChangedEventHandler)Delegate.Combine(this._progressChanged, value);
+                this._progressChanged += value;
                 if ((this.Sensor != null))
                 {
                     this.Sensor.ProgressChanged += value;
@@ -53,7 +53,7 @@ namespace TorleTor
             }
             remove
             {
-                this._progressChanged = (ProgressChangedEventHandler)Delegate.Remove(this._progressChanged, value);
+                this._progressChanged -= value;
                 if ((this.Sensor != null))
                 {
                     this.Sensor.ProgressChanged -= value;
@@ -118,14 +118,14 @@ namespace TorleTor
             int tickCount = Environment.TickCount;
             if ((tickCount > this._lastReadDateTimeTickCount))
             {
-                if (((tickCount - this._lastReadDateTimeTickCount) >= 0x7530))
+                if (((tickCount - this._lastReadDateTimeTickCount) >= MustReadDateTimeTickCount))
                 {
                     mustRead = true;
                 }
             }
             else if ((tickCount < this._lastReadDateTimeTickCount))
             {
-                if (unchecked(tickCount - this._lastReadDateTimeTickCount) >= 0x7530)
+                if (unchecked(tickCount - this._lastReadDateTimeTickCount) >= MustReadDateTimeTickCount)
                 {
                     mustRead = true;
                 }
@@ -192,12 +192,12 @@ namespace TorleTor
                 }
                 this._badRecordRetryCount = 0;
 
-                Logger.Log("Debug", TraceEventType.Information, 1, string.Concat(new object[] { "Get Record in Clock class GetRecord method: ", Environment.NewLine, "AbsenceType: ", record.AbsenceType.ToString(), Environment.NewLine, "DateTime: ", record.DateTime.ToString(), Environment.NewLine, "FingerPrint: ", record.FingerPrint.ToString(), Environment.NewLine, "ID: ", record.ID.ToString(), Environment.NewLine, "IOType: ", record.IOType.ToString(), Environment.NewLine, "IsLeaveOfAbsence: ", record.IsLeaveOfAbsence.ToString(), Environment.NewLine, "IsMission: ", record.IsMission.ToString(), Environment.NewLine }));
+                Logger.Log("Debug", TraceEventType.Information, 1, "Get Record in Clock class GetRecord method: " + Environment.NewLine + "AbsenceType: " + record.AbsenceType + Environment.NewLine + "DateTime: " + record.DateTime + Environment.NewLine + "FingerPrint: " + record.FingerPrint + Environment.NewLine + "ID: " + record.ID + Environment.NewLine + "IOType: " + record.IOType + Environment.NewLine + "IsLeaveOfAbsence: " + record.IsLeaveOfAbsence + Environment.NewLine + "IsMission: " + record.IsMission + Environment.NewLine);
             }
             catch (InvalidDataInRecordException)
             {
                 this._badRecordRetryCount++;
-                if (this._badRecordRetryCount >= 3)
+                if (this._badRecordRetryCount >= MaxBadRecordRetryCount)
                 {
                     this.NextRecord();
                     this._badRecordRetryCount = 0;
@@ -208,7 +208,7 @@ namespace TorleTor
             catch (InvalidRecordException)
             {
                 this._badRecordRetryCount++;
-                if (this._badRecordRetryCount >= 3)
+                if (this._badRecordRetryCount >= MaxBadRecordRetryCount)
                 {
                     this.NextRecord();
                     this._badRecordRetryCount = 0;
@@ -363,8 +363,8 @@ namespace TorleTor
             message2 = PCCheckFunctions.ReadyMessage(message2);
             string res = (message1 + message2);
             res = PCCheckFunctions.WinToIran(res);
-            res = res.PadRight(0x20, ' ');
-            res = (res.Substring((res.Length - 0x10), 0x10) + res.Substring(0, 0x10));
+            res = res.PadRight(32, ' ');
+            res = (res.Substring((res.Length - 16), 16) + res.Substring(0, 16));
             res = PCCheckFunctions.HighLow(res, false);
             if (this.Protocol is RS232)
             {
@@ -521,8 +521,8 @@ namespace TorleTor
             Logger.Log("Debug", TraceEventType.Information, 1, "Successfully transport clock to 'recieved SpecialMessage mode' in SendSpecialMessage method,Clock class");
             cardNo = cardNo.PadLeft(8, '0');
             string res = ("" + cardNo);
-            message = PCCheckFunctions.WinToIran(message.Trim()).Trim().PadLeft(0x60, ' ');
-            message = (message.Substring((message.Length - 0x30), 0x30) + message.Substring(0, 0x30));
+            message = PCCheckFunctions.WinToIran(message.Trim()).Trim().PadLeft(96, ' ');
+            message = (message.Substring((message.Length - 48), 48) + message.Substring(0, 48));
             string msg = (cardNo + message);
             byte xorValue = 0;
             char[] msgChar = msg.ToCharArray();
@@ -532,7 +532,7 @@ namespace TorleTor
                 {
                     if ((msgChar[i] != '\n') && (msgChar[i] != '\r') && ((i % 2) == 1))
                     {
-                        xorValue = (byte)(xorValue ^ Convert.ToInt32((msgChar[i - 1].ToString() + msgChar[i].ToString()), 0x10));
+                        xorValue = (byte)(xorValue ^ Convert.ToInt32((msgChar[i - 1].ToString() + msgChar[i].ToString()), 16));
                     }
                 }
                 else
@@ -554,7 +554,7 @@ namespace TorleTor
             }
             Logger.Log("Debug", TraceEventType.Information, 1, "Successfully finished sending SpecialMessage in SendSpecialMessage method,Clock class");
 
-            this._connection.SendCommandWithoutEncoding('\x001a'.ToString());
+            this._connection.SendCommandWithoutEncoding("\x1a");
             if (this._connection.GetResult("F") != "F")
             {
                 return false;
@@ -585,7 +585,7 @@ namespace TorleTor
                 {
                     if (((buffer[i] != '\n') && (buffer[i] != '\r')) && ((i % 2) == 1))
                     {
-                        xor = (byte)(xor ^ Convert.ToByte(Convert.ToInt32(buffer[i - 1] + buffer[i].ToString(), 0x10)));
+                        xor = (byte)(xor ^ Convert.ToByte(Convert.ToInt32(buffer[i - 1] + buffer[i].ToString(), 16)));
                     }
                 }
                 if (this._connection.SendCommandWithoutEncoding(buffer + String.Format("{0:X2}", xor).ToUpper() + ";"))
@@ -622,18 +622,18 @@ namespace TorleTor
                 return false;
             }
             Logger.Log("Debug", TraceEventType.Information, 1, "Successfully transport clock to 'recieving valid cards' in SendValidCards method,Clock class");
-            StringBuilder buffer = new StringBuilder(0x100);
+            StringBuilder buffer = new StringBuilder(256);
             int j = 0;
             for (int i = 0; (i < validList.Count); i++)
             {
                 string current = validList[i].PadLeft(8, '0');
                 j += current.Length;
-                if (j >= 0x100)
+                if (j >= 256)
                 {
                     int posNewAdded = 0;
-                    if (j > 0x100)
+                    if (j > 256)
                     {
-                        posNewAdded = (current.Length - (j - 0x100));
+                        posNewAdded = (current.Length - (j - 256));
                         buffer.Append(current.Substring(0, posNewAdded));
                     }
                     if (!this.SendValidCardsBuffer(buffer))
@@ -672,7 +672,7 @@ namespace TorleTor
             {
                 return false;
             }
-            if (!this._connection.SendCommandWithoutEncoding('\x001a'.ToString()))
+            if (!this._connection.SendCommandWithoutEncoding("\x1a"))
             {
                 return false;
             }
@@ -760,7 +760,7 @@ namespace TorleTor
 
         public int FindBaudRate()
         {
-            int[] baudRates = new int[] { ClockModeBaudrate, SensorModeBaudrate, 0x4b00, 0x960, 0x12c0 };
+            int[] baudRates = new int[] { ClockModeBaudrate, SensorModeBaudrate, 19200, 2400, 4800 };
             for (int idx = 0; (idx < baudRates.Length); idx++)
             {
                 this._connection.BaudRate = baudRates[idx];
@@ -803,7 +803,7 @@ namespace TorleTor
         }
         public override DateTime GetDateTime()
         {
-            string resData = this._connection.SendCommandAndGetResult("E", 0x12);
+            string resData = this._connection.SendCommandAndGetResult("E", 18);
             this._connection.LastReadData += resData;
             if (resData.StartsWith("") && RS485.IsValidPacket(resData.Substring(3, (resData.Length - 4))))
             {
@@ -824,11 +824,11 @@ namespace TorleTor
             int hour = Convert.ToInt16(resData.Substring(9, 2));
             int minute = Convert.ToInt16(resData.Substring(11, 2));
             DateTime res;
-            if (((year < 0x5dc) && (year > 70)))
+            if (((year < 1500) && (year > 70)))
             {
-                if ((year < 0x514))
+                if ((year < 1300))
                 {
-                    year += 0x514;
+                    year += 1300;
                 }
                 PersianCalendar persianCalendar = new PersianCalendar();
                 res = persianCalendar.ToDateTime(year, month, day, hour, minute, 0, 0);
@@ -928,41 +928,41 @@ namespace TorleTor
         {
             bool result = false;
             string newBaudRate = "0";
-            if (baudrate <= 0x960)
+            if (baudrate <= 2400)
             {
-                baudrate = 0x960;
+                baudrate = 2400;
             }
-            else if (baudrate <= 0x12c0)
+            else if (baudrate <= 4800)
             {
-                baudrate = 0x12c0;
+                baudrate = 4800;
             }
-            else if (baudrate <= 0x2580)
+            else if (baudrate <= 9600)
             {
-                baudrate = 0x2580;
+                baudrate = 9600;
             }
-            else if (baudrate <= 0x4b00)
+            else if (baudrate <= 19200)
             {
-                baudrate = 0x4b00;
+                baudrate = 19200;
             }
-            else if (baudrate <= 0xe100)
+            else if (baudrate <= 57600)
             {
-                baudrate = 0xe100;
+                baudrate = 57600;
             }
             switch (baudrate)
             {
-                case 0x960:
+                case 2400:
                     newBaudRate = "240";
                     break;
-                case 0x12c0:
+                case 4800:
                     newBaudRate = "480";
                     break;
-                case 0x2580:
+                case 9600:
                     newBaudRate = "960";
                     break;
-                case 0x4b00:
+                case 19200:
                     newBaudRate = "192";
                     break;
-                case 0xe100:
+                case 57600:
                     newBaudRate = "576";
                     break;
             }
@@ -974,7 +974,7 @@ namespace TorleTor
                 {
                     if ((this._connection is TCPIPConnection))
                     {
-                        System.Threading.Thread.Sleep(0x3e8);
+                        System.Threading.Thread.Sleep(1000);
                         this.WaitForClockToBeReady();
                     }
                     else
@@ -1063,9 +1063,9 @@ namespace TorleTor
             {
                 trt = 1;
             }
-            else if (trt > 0x20)
+            else if (trt > 32)
             {
-                trt = 0x20;
+                trt = 32;
             }
             string res = this.WriteParameter("WADR" + trt.ToString().PadLeft(2, '0'));
             if ((res == "ADR OK"))
@@ -1454,8 +1454,7 @@ namespace TorleTor
 
         public bool DisconnectFromSensor()
         {
-            bool val = this.ConnectDisconnectSensor(true, this._isSensorConnected);
-            return val;
+            return this.ConnectDisconnectSensor(true, this._isSensorConnected);
         }
 
         private bool ConnectDisconnectSensor(bool disconnect)
@@ -1638,7 +1637,7 @@ namespace TorleTor
             _clockHasCaptureImageCapability = false;
             int minPacketLen = (this.Protocol is RS232) ? 4 : 8;
             bool retryAgain = true;
-            bool andOrChecked = false;
+            bool capabilityChecked = false;
 
             Logger.Log("Debug", TraceEventType.Information, 1, ("Checking Clock Capture Image Capability"));
             for (int i = 0; i < _connection.RetryCount; i++)
@@ -1649,7 +1648,7 @@ namespace TorleTor
                 if (resData.IndexOf("YES") == 0)
                 {
                     _clockHasCaptureImageCapability = true;
-                    andOrChecked = true;
+                    capabilityChecked = true;
 
                     Logger.Log("Debug", TraceEventType.Information, 1, ("Clock Capture Image Capability = YES"));
                     break;
@@ -1664,7 +1663,7 @@ namespace TorleTor
                     else
                     {
                         _clockHasCaptureImageCapability = false;
-                        andOrChecked = true;
+                        capabilityChecked = true;
 
                         Logger.Log("Debug", TraceEventType.Information, 1, ("Clock Capture Image Capability = NO"));
                         break;
@@ -1678,7 +1677,7 @@ namespace TorleTor
                 }
             }
             
-            _mustCheckClockHasCaptureImageCapability = !andOrChecked;
+            _mustCheckClockHasCaptureImageCapability = !capabilityChecked;
         }
 
         public ClockGetIoImagesState GetRecordIoImagesState
@@ -1774,7 +1773,7 @@ namespace TorleTor
             string cmd = "RDML=" + readPointer.ToString().PadLeft(6, '0');
 
             bool success = true;
-            ByteArray high_low = new ByteArray(0, 0, 0);
+            ByteArray packetNumber = new ByteArray(0, 0, 0);
             ByteArray len = new ByteArray(0, 0, 0);
             for (int i = 0; i < _connection.RetryCount; i++)
             {
@@ -1791,8 +1790,8 @@ namespace TorleTor
                         _connection.GetResultWithoutDecoding(out resData, 512);
                         if (resData != null && resData.Length == 512)
                         {
-                            high_low.LowByte = resData[0];
-                            high_low.HighByte = resData[1];
+                            packetNumber.LowByte = resData[0];
+                            packetNumber.HighByte = resData[1];
                             len.LowByte = resData[2];
                             len.HighByte = resData[3];
 
@@ -1806,11 +1805,11 @@ namespace TorleTor
                             if (!checkSumOK)
                             {
                                 checkSumErr = true;
-                                Logger.Log("Debug", TraceEventType.Information, 1, "Getting Clock Record Image Packet Error =" + high_low.Int16Value + Environment.NewLine + "Data=" + System.Text.Encoding.GetEncoding(1252).GetString(resData));
+                                Logger.Log("Debug", TraceEventType.Information, 1, "Getting Clock Record Image Packet Error =" + packetNumber.Int16Value + Environment.NewLine + "Data=" + System.Text.Encoding.GetEncoding(1252).GetString(resData));
                             }
                             else
                             {
-                                Logger.Log("Debug", TraceEventType.Information, 1, "Getting Clock Record Image Packet OK =" + high_low.Int16Value);
+                                Logger.Log("Debug", TraceEventType.Information, 1, "Getting Clock Record Image Packet OK =" + packetNumber.Int16Value);
                             }
                         }
                         else
