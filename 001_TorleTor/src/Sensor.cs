@@ -18,10 +18,13 @@ namespace TorleTor
         /// </summary>
         private const int SensorPacketSize = 13;
         /// <summary>
-        /// The value 10 is used in two ways here. It is the user-input timeout in seconds that
-        /// Prepare sets, and it is the byte that must end every raw data block sent or received.
+        /// The user-input timeout in seconds that Prepare sets.
         /// </summary>
         private const int DefaultUserInputTimeout = 10;
+        /// <summary>
+        /// The byte that must end every raw data block sent or received.
+        /// </summary>
+        private const byte DataEndByte = 10;
         private const int ExCommandPacketSize = 512;
         private bool _useExtendedMode = false;
         private bool _isInSendCommandAndGetResultWithUserInputTimeout = false;
@@ -177,7 +180,7 @@ namespace TorleTor
                                 {
                                     // The progress maximum is set only once, from the first packet
                                     // header, because every packet header carries the same total.
-                                    progressBar.Maximum = (int)(sensorRecordEx.NumberOfDataPackets);
+                                    progressBar.Maximum = sensorRecordEx.NumberOfDataPackets;
                                     enterProgMode = false;
                                 }
 
@@ -248,7 +251,7 @@ namespace TorleTor
                                 // Packets are copied in arrival order. The total must fit the
                                 // buffer sized from the first reply.
                                 dataPart.CopyTo(data, dataOffset);
-                                dataOffset += (int)dataPart.Length;
+                                dataOffset += dataPart.Length;
                                 packetNum++;
                                 if (progressBar != null)
                                 {
@@ -325,7 +328,7 @@ namespace TorleTor
             _connection.GetResult(out data, (sensorRecord.Param * 4) + 1);
             // A wrong end byte means the reply is not the expected block. The raw bytes are
             // carried in the exception text, decoded as code page 1252.
-            if (data[data.Length - 1] != DefaultUserInputTimeout)
+            if (data[data.Length - 1] != DataEndByte)
             {
                 throw new InvalidRecordException(Encoding.GetEncoding(1252).GetString(data));
             }
@@ -418,7 +421,7 @@ namespace TorleTor
                     // Each block is Size bytes plus an end byte equal to 10, which is checked and
                     // then removed.
                     _connection.GetResult(out tempData, sensorRecord.Size + 1);
-                    if (tempData[tempData.Length - 1] != DefaultUserInputTimeout)
+                    if (tempData[tempData.Length - 1] != DataEndByte)
                     {
                         throw new InvalidRecordException(Encoding.GetEncoding(1252).GetString(tempData));
                     }
@@ -511,7 +514,7 @@ namespace TorleTor
 
                     byte[] data;
                     _connection.GetResult(out data, sensorRecord.Size + 1);
-                    if (data[data.Length - 1] != DefaultUserInputTimeout)
+                    if (data[data.Length - 1] != DataEndByte)
                     {
                         throw new InvalidRecordException(Encoding.GetEncoding(1252).GetString(data));
                     }
@@ -674,7 +677,7 @@ namespace TorleTor
                         {
                             Color color1 = bitmap.GetPixel(k, y);
                             byte pixcel = (byte)(color1.B & 0xF0);
-                            pixcel |= (byte)((byte)(bitmap.GetPixel(k + 1, y).B & 0xF0) >> 4);
+                            pixcel |= (byte)((bitmap.GetPixel(k + 1, y).B & 0xF0) >> 4);
                             imageData[pos] = pixcel;
                             k += 2;
                             ++pos;
@@ -683,7 +686,7 @@ namespace TorleTor
                     break;
             }
             // The final byte is the end marker that the module expects after raw data.
-            imageData[imageData.Length - 1] = DefaultUserInputTimeout;
+            imageData[imageData.Length - 1] = DataEndByte;
             return imageData;
         }
 
@@ -698,7 +701,7 @@ namespace TorleTor
         /// </summary>
         private string MakeLittleEndian(string s, int length)
         {
-            s = s.PadLeft((int)length * 2, '0');
+            s = s.PadLeft(length * 2, '0');
             string retvalue = string.Empty;
             for (int i = s.Length - 1; i > 0; i -= 2)
             {
@@ -712,10 +715,7 @@ namespace TorleTor
         /// </summary>
         private string Format(int input)
         {
-            string output = string.Empty;
-            output = Convert.ToString(input, 16);
-            output = MakeLittleEndian(output);
-            return output;
+            return MakeLittleEndian(Convert.ToString(input, 16));
         }
 
         /// <summary>
@@ -724,10 +724,7 @@ namespace TorleTor
         /// </summary>
         private string FormatFlag(int input)
         {
-            string output = string.Empty;
-            output = Convert.ToString(input, 16);
-            output = MakeLittleEndian(output, 1);
-            return output;
+            return MakeLittleEndian(Convert.ToString(input, 16), 1);
         }
 
         /// <summary>
@@ -736,10 +733,7 @@ namespace TorleTor
         /// </summary>
         private string FormatID(int input)
         {
-            string output = string.Empty;
-            output = input.ToString();
-            output = MakeLittleEndian(output);
-            return output;
+            return MakeLittleEndian(input.ToString());
         }
 
         /// <summary>
@@ -1251,7 +1245,7 @@ namespace TorleTor
             // Append 0x0A to the end
 
             Array.Resize(ref template, template.Length + 1);
-            template[template.Length - 1] = DefaultUserInputTimeout;
+            template[template.Length - 1] = DataEndByte;
 
             // The header packet must go before the data block. The reply uses the normal read
             // timeout.
@@ -1432,7 +1426,7 @@ namespace TorleTor
             // Append 0x0A to the end
 
             Array.Resize(ref template, template.Length + 1);
-            template[template.Length - 1] = DefaultUserInputTimeout;
+            template[template.Length - 1] = DataEndByte;
 
             string command = "10" + //CMD
                               s + //Param
