@@ -100,47 +100,47 @@ namespace TorleTor
                 dataLength = dataLength - 2;
                 Array.Copy(Buf, 2, Buf, 0, dataLength);
             }
-            int num = FindPatternIndex(Buf, 0, dataLength, BRIRARIAPattern3);
-            if (num > 0)
+            int index = FindPatternIndex(Buf, 0, dataLength, BRIRARIAPattern3);
+            if (index > 0)
             {
-                dataLength -= num;
-                Array.Copy(Buf, num, Buf, 0, dataLength);
+                dataLength -= index;
+                Array.Copy(Buf, index, Buf, 0, dataLength);
                 return;
             }
-            num = FindPatternIndex(Buf, 0, dataLength, BRIRARIAPattern2);
-            if (num > 0)
+            index = FindPatternIndex(Buf, 0, dataLength, BRIRARIAPattern2);
+            if (index > 0)
             {
-                dataLength -= num;
-                Array.Copy(Buf, num, Buf, 0, dataLength);
+                dataLength -= index;
+                Array.Copy(Buf, index, Buf, 0, dataLength);
                 return;
             }
-            num = Array.IndexOf(Buf, (byte)1, 0, dataLength);
-            if (num > 0)
+            index = Array.IndexOf(Buf, (byte)1, 0, dataLength);
+            if (index > 0)
             {
-                dataLength -= num;
-                Array.Copy(Buf, num, Buf, 0, dataLength);
+                dataLength -= index;
+                Array.Copy(Buf, index, Buf, 0, dataLength);
                 return;
             }
-            num = FindPatternIndex(Buf, 1, dataLength, BRIRARIAPattern3);
-            if (num > 0)
+            index = FindPatternIndex(Buf, 1, dataLength, BRIRARIAPattern3);
+            if (index > 0)
             {
-                dataLength -= num;
-                Array.Copy(Buf, num, Buf, 0, dataLength);
+                dataLength -= index;
+                Array.Copy(Buf, index, Buf, 0, dataLength);
                 return;
             }
-            num = Array.IndexOf(Buf, (byte)1, 0, dataLength);
-            if (num >= 0) return;
+            index = Array.IndexOf(Buf, (byte)1, 0, dataLength);
+            if (index >= 0) return;
             bool isResponse = false;
             for (int j = 0; j < BRIRARIAValidResponses.Length; j++)
             {
-                num = FindPatternIndex(Buf, 0, dataLength, Encoding.GetEncoding(1252).GetBytes(BRIRARIAValidResponses[j]));
-                if (num >= 0)
+                index = FindPatternIndex(Buf, 0, dataLength, Encoding.GetEncoding(1252).GetBytes(BRIRARIAValidResponses[j]));
+                if (index >= 0)
                 {
                     isResponse = true;
-                    if (num > 0)
+                    if (index > 0)
                     {
-                        dataLength -= num;
-                        Array.Copy(Buf, num, Buf, 0, dataLength);
+                        dataLength -= index;
+                        Array.Copy(Buf, index, Buf, 0, dataLength);
                     }
                     break;
                 }

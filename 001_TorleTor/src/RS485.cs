@@ -45,7 +45,7 @@ namespace TorleTor
         public override byte[] EncodePacket(string command)
         {
             if (command[0] != 'T' && (command.Length > 1) && !command.StartsWith("OM") && !command.StartsWith("OR") && !command.StartsWith("DM") && !command.StartsWith("WREL")) command += "^";
-            var data = new byte[command.Length + 3 + (command.Length > 1 ? 0 : 0)];
+            var data = new byte[command.Length + 3];
             data[0] = Convert.ToByte("0x" + Convert.ToString(Address), 16);
             data[1] = (byte)(0x40 | data[0]);
             for (int i = 0; i < command.Length; ++i)

@@ -17,7 +17,7 @@ namespace TorleTor
 
         public override byte[] EncodePacket(string command)
         {
-            byte[] b = new byte[command.Length + 3 + (command.Length > 1 ? 0 : 0)];
+            byte[] b = new byte[command.Length + 3];
 
             // The address is split across two header bytes: the low 4 bits go in byte 0, and the
             // high bits are ORed with 64 in byte 1. Address 0x25 gives 0x05, 0x42.
@@ -43,48 +43,47 @@ namespace TorleTor
             {
                 return true;
             }
-            bool flag = false;
-            int num2 = 0;
+            bool endFound = false;
+            int endIndex = 0;
             for (int i = 0; i < buffer.Length; i++)
             {
                 if (buffer[i] == 0xb4)
                 {
-                    flag = true;
-                    num2 = i;
+                    endFound = true;
+                    endIndex = i;
                 }
             }
-            if (!flag)
+            if (!endFound)
             {
                 return true;
             }
-            byte[] buffer2 = new byte[num2 - 3];
-            for (int j = 0; j < (num2 - 3); j++)
+            byte[] payload = new byte[endIndex - 3];
+            for (int j = 0; j < (endIndex - 3); j++)
             {
-                buffer2[j] = buffer[j + 3];
+                payload[j] = buffer[j + 3];
             }
-            int num4 = 1;
-            for (int k = 0; k < buffer2.Length; k++)
+            int checksum = 1;
+            for (int k = 0; k < payload.Length; k++)
             {
-                num4 ^= buffer2[k];
+                checksum ^= payload[k];
             }
             // The XOR of the payload, seeded with 1 and masked to 6 bits, must be zero for the
             // bytes to be decoded.
-            num4 &= 0x3f;
-            if (num4 != 0)
+            checksum &= 0x3f;
+            if (checksum != 0)
             {
                 return true;
             }
-            for (int m = 0; m < buffer2.Length; m++)
+            for (int m = 0; m < payload.Length; m++)
             {
                 // Each payload byte is offset by 0x60 on the wire. The final byte, the checksum,
                 // is not copied back into the buffer.
-                buffer2[m] = (byte)(buffer2[m] - 0x60);
+                payload[m] = (byte)(payload[m] - 0x60);
             }
-            byte[] buffer3 = new byte[buffer.Length];
-            buffer3.CopyTo(buffer, 0);
-            for (int n = 0; n < (buffer2.Length - 1); n++)
+            Array.Clear(buffer, 0, buffer.Length);
+            for (int n = 0; n < (payload.Length - 1); n++)
             {
-                buffer[n] = buffer2[n];
+                buffer[n] = payload[n];
             }
             return true;
         }
