@@ -89,22 +89,22 @@ namespace TorleTor
 		/// </summary>
 		public int WriteKey(AccessControlKey key)
 		{
-			string acctime;
-			string slavetime;
+			string startTime;
+			string endTime;
 
-			acctime = key.DateRange.Start.Month.ToString("00") +
+			startTime = key.DateRange.Start.Month.ToString("00") +
                 ((byte)key.DayOfWeekRange.Start) +
 				key.DateRange.Start.Date.Day.ToString("00") +
 				key.TimeRange.Start.Hour.ToString("00") +
 				key.TimeRange.Start.Minute.ToString("00");
 
-			slavetime = key.DateRange.End.Month.ToString("00") +
+			endTime = key.DateRange.End.Month.ToString("00") +
                 ((byte)key.DayOfWeekRange.End) +
 				key.DateRange.End.Date.Day.ToString("00") +
 				key.TimeRange.End.Hour.ToString("00") +
 				key.TimeRange.End.Minute.ToString("00");
 
-            string reply = _connection.SendCommandAndGetResult("A" + key.ID.ToString("00000000") + acctime + slavetime, 8);
+            string reply = _connection.SendCommandAndGetResult("A" + key.ID.ToString("00000000") + startTime + endTime, 8);
 			int no = -1;
 			if(reply != null && reply != "")
 			{

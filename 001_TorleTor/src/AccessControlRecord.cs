@@ -4,11 +4,11 @@ namespace TorleTor
 {
     public class AccessControlRecord : Record
     {
-        private int _StatusData;
+        private int _status;
         public int Status
         {
-            get { return _StatusData; }
-            set { _StatusData = value; }
+            get { return _status; }
+            set { _status = value; }
         }
 
         private string _badRecord;

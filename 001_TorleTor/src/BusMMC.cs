@@ -17,10 +17,10 @@ namespace TorleTor
         public BusMMCRecord GetBusRecord()
         {
             string result = base.GetRecord();
-            BusMMCRecord accessControlRecord;
-            if (BusMMCRecord.TryParse(result, out accessControlRecord))
+            BusMMCRecord record;
+            if (BusMMCRecord.TryParse(result, out record))
             {
-                return accessControlRecord;
+                return record;
             }
             return null;
         }

@@ -81,11 +81,11 @@ namespace TorleTor
         {
             List<string> result = new List<string>();
 
-            string suffix = "name=\"";
+            string prefix = "name=\"";
           
-            while (data.IndexOf(suffix) != -1)
+            while (data.IndexOf(prefix) != -1)
             {
-                int index = data.IndexOf(suffix) + suffix.Length;
+                int index = data.IndexOf(prefix) + prefix.Length;
                   
                 data = data.Substring(index);
                 

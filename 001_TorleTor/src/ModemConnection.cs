@@ -142,7 +142,7 @@ namespace TorleTor
             ClearInputBuffer(false);
             _operationCanceled = false;
             result = string.Empty;
-            int tmp = this.ReadTimeout;
+            int initialReadTimeout = this.ReadTimeout;
             this.ReadTimeout = 1000;
             try
             {
@@ -161,11 +161,11 @@ namespace TorleTor
                         break;
                     }
                 }
-                this.ReadTimeout = tmp;
+                this.ReadTimeout = initialReadTimeout;
             }
             catch
             {
-                this.ReadTimeout = tmp;
+                this.ReadTimeout = initialReadTimeout;
                 this.Initialized = false;
             }
             if (_operationCanceled)

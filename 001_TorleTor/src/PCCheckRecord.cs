@@ -52,27 +52,27 @@ namespace TorleTor
         public static List<PCCheckRecord> Parse(int trtAddress, string data, DateTime clockDateTime, DateType clockDateType)
         {
             List<PCCheckRecord> result = new List<PCCheckRecord>();
-            string[] a = data.Split('\r');
-            RS485 r = new RS485();
-            var cp = Encoding.GetEncoding(1252);
-            for (int i = 0; i < a.Length; i++)
+            string[] packets = data.Split('\r');
+            RS485 protocol = new RS485();
+            var encoding = Encoding.GetEncoding(1252);
+            for (int i = 0; i < packets.Length; i++)
             {
-                var t = cp.GetBytes(a[i]);
-                int s = t.Length;
-                r.FilterNoises(t, ref s);
-                a[i] = cp.GetString(t, 0, s);
+                var bytes = encoding.GetBytes(packets[i]);
+                int length = bytes.Length;
+                protocol.FilterNoises(bytes, ref length);
+                packets[i] = encoding.GetString(bytes, 0, length);
 
-                if (a[i].StartsWith(string.Empty) && a[i].Length > 3 && IsValidRec(a[i].Substring(3, a[i].Length - 3)))
+                if (packets[i].StartsWith(string.Empty) && packets[i].Length > 3 && IsValidRec(packets[i].Substring(3, packets[i].Length - 3)))
                 {
                     ////رکورد کارتی
                     try
                     {
                         PCCheckRecord rec = new PCCheckRecord();
-                        rec.RawData = a[i];
+                        rec.RawData = packets[i];
 
-                        rec.TRTAddress = Convert.ToInt32(a[i].Substring(3, 2));
+                        rec.TRTAddress = Convert.ToInt32(packets[i].Substring(3, 2));
 
-                        rec.ID = Convert.ToInt64(a[i].Substring(5, 8));
+                        rec.ID = Convert.ToInt64(packets[i].Substring(5, 8));
 
                         int y;
                         if (clockDateType == DateType.Christ)
@@ -85,10 +85,10 @@ namespace TorleTor
                             y = p.GetYear(clockDateTime);
                         }
 
-                        int m = Convert.ToInt16(a[i].Substring(13, 2));
-                        int d = Convert.ToInt16(a[i].Substring(15, 2));
-                        int h = Convert.ToInt16(a[i].Substring(17, 2));
-                        int n = Convert.ToInt16(a[i].Substring(19, 2));
+                        int m = Convert.ToInt16(packets[i].Substring(13, 2));
+                        int d = Convert.ToInt16(packets[i].Substring(15, 2));
+                        int h = Convert.ToInt16(packets[i].Substring(17, 2));
+                        int n = Convert.ToInt16(packets[i].Substring(19, 2));
 
                         if (clockDateType.Equals(DateType.Solar))
                         {
@@ -113,8 +113,8 @@ namespace TorleTor
                             rec.DateTime = new DateTime(y, m, d, h, n, 0, 0);
                         }
 
-                        rec.RecType1 = a[i].Substring(21, 2);
-                        rec.RecType2 = a[i].Substring(23, 2);
+                        rec.RecType1 = packets[i].Substring(21, 2);
+                        rec.RecType2 = packets[i].Substring(23, 2);
 
                         rec.Sequence = 'A';
 

@@ -47,8 +47,8 @@ namespace TorleTor
         {
             try
             {
-                ParkometerChargeRecord temp = new ParkometerChargeRecord();
-                temp.RawData = data;
+                ParkometerChargeRecord record = new ParkometerChargeRecord();
+                record.RawData = data;
                 int index;
 
                 int year, month, day;
@@ -71,21 +71,21 @@ namespace TorleTor
                 int toindex = data.IndexOf("M:", index);
                 // Each field runs from just after its own tag up to the next tag, so the tags must
                 // arrive in the order S:, M:, CC:, L:, # and none may be missing.
-                temp.ID = Convert.ToInt64(data.Substring(index + 2, toindex - index - 2));
+                record.ID = Convert.ToInt64(data.Substring(index + 2, toindex - index - 2));
 
                 index = toindex;
                 toindex = data.IndexOf("CC:", index);
-                temp.SellerId = Convert.ToInt64(data.Substring(index + 2, toindex - index - 2));
+                record.SellerId = Convert.ToInt64(data.Substring(index + 2, toindex - index - 2));
 
                 index = toindex;
                 toindex = data.IndexOf("L:", index);
                 // The offset is 3 here because the tag being skipped is the three-character "CC:",
                 // not a two-character one.
-                temp.ChargeValue = Convert.ToInt64(data.Substring(index + 3, toindex - index - 3));
+                record.ChargeValue = Convert.ToInt64(data.Substring(index + 3, toindex - index - 3));
 
                 index = toindex;
                 toindex = data.IndexOf("#", index);
-                temp.OldValue = Convert.ToInt64(data.Substring(index + 2, toindex - index - 2));
+                record.OldValue = Convert.ToInt64(data.Substring(index + 2, toindex - index - 2));
 
                 //برای زمانی که اعداد تقویم به صورت شمسی ارسال می شود
                 if (year < 1500 && year>70)
@@ -95,15 +95,15 @@ namespace TorleTor
                         year = year + 1300;
                     }
                     PersianCalendar p = new PersianCalendar();
-                    temp.DateTime = p.ToDateTime(year, month, day, hour, minute, sec, 0);
+                    record.DateTime = p.ToDateTime(year, month, day, hour, minute, sec, 0);
 
                 }
                 else
                 {
-                    temp.DateTime = new DateTime(year, month, day, hour, minute, sec,0);
+                    record.DateTime = new DateTime(year, month, day, hour, minute, sec,0);
                 }
                 
-                return temp;
+                return record;
             }
             catch
             {

@@ -51,12 +51,12 @@ namespace TorleTor
         private static bool IsValidRec(string ARec)
         {
             int chk = ARec[ARec.Length - 1];
-            int hscore = 0;
+            int checksum = 0;
             for (int i = 0; i < ARec.Length - 1; i++)
             {
-                hscore = hscore ^ ARec[i];
+                checksum = checksum ^ ARec[i];
             }
-            return (hscore == chk);
+            return (checksum == chk);
         }
 
         public static new BusChargeRecord Parse(string s)

@@ -45,32 +45,32 @@ namespace TorleTor
                 throw new InvalidRecordException(data);
             }
 
-            var utf8s = Encoding.GetEncoding(1252).GetBytes(data);
+            var bytes = Encoding.GetEncoding(1252).GetBytes(data);
 
-            if (utf8s[0] != 0x40 || utf8s[12] != 0x0a)
+            if (bytes[0] != 0x40 || bytes[12] != 0x0a)
             {
                 throw new InvalidRecordException(data);
             }
 
             SensorRecordEx result = new SensorRecordEx();
 
-            result.Command = utf8s[1];
+            result.Command = bytes[1];
 
-            ushort numberOfDataPackets = utf8s[2];
-            numberOfDataPackets |= (ushort)(utf8s[3] << 8);
+            ushort numberOfDataPackets = bytes[2];
+            numberOfDataPackets |= (ushort)(bytes[3] << 8);
             result.NumberOfDataPackets = numberOfDataPackets;
 
-            ushort index = utf8s[4];
-            index |= (ushort)(utf8s[5] << 8);
+            ushort index = bytes[4];
+            index |= (ushort)(bytes[5] << 8);
             result.Index = index;
 
-            uint sizeOfDataBody = (uint)utf8s[6];
-            sizeOfDataBody |= (uint)utf8s[7] << 8;
-            sizeOfDataBody |= (uint)utf8s[8] << 16;
-            sizeOfDataBody |= (uint)utf8s[9] << 24;
+            uint sizeOfDataBody = (uint)bytes[6];
+            sizeOfDataBody |= (uint)bytes[7] << 8;
+            sizeOfDataBody |= (uint)bytes[8] << 16;
+            sizeOfDataBody |= (uint)bytes[9] << 24;
             result.SizeOfDataBody = sizeOfDataBody;
 
-            result.Flag = utf8s[10];
+            result.Flag = bytes[10];
             return result;
         }
 

@@ -57,11 +57,11 @@ namespace TorleTor
         public StatusData()
         { }
 
-        public void SetStatusData(int strStatusData)
+        public void SetStatusData(int statusRegister)
         {
-            HasRelayBoard = ((strStatusData & 1) == 0);
-            HasDoorSensor = ((strStatusData & 2) == 0);
-            HasAcknowledge = ((strStatusData & 4) == 0);
+            HasRelayBoard = ((statusRegister & 1) == 0);
+            HasDoorSensor = ((statusRegister & 2) == 0);
+            HasAcknowledge = ((statusRegister & 4) == 0);
         }
 
     }
