@@ -100,7 +100,7 @@ namespace TorleTor
                     rCpar = (byte)((rCpar & 0b00111111) | 0b11000000);
                     if (rCpar == rCh)
                     {
-                        rAdr = (short)(((short)(rApar << 6)) + rApc);
+                        rAdr = (short)((rApar << 6) + rApc);
 
                         Array.Resize(ref result, result.Length + 1);
                         result[result.Length - 1] = rAdr;
@@ -516,10 +516,10 @@ namespace TorleTor
 
             try
             {
-                byte a = (byte)(((byte)strData[0]) & 0b00111111);
-                byte b = (byte)(((byte)strData[1]) & 0b00111111);
+                byte a = (byte)(strData[0] & 0b00111111);
+                byte b = (byte)(strData[1] & 0b00111111);
                 
-                short address = (short)(((short)(a << 6)) + b);
+                short address = (short)((a << 6) + b);
 
                 RecivedDataQueue.Enqueue("A:" + address.ToString() + " D:" +
                     strData.Substring(2, strData.Length - 3));

@@ -78,7 +78,7 @@ namespace BRIRARIAClockDemo
                             connection,
                             (ProtocolType)protocolTypeCombobox.SelectedIndex,
                             Convert.ToInt32(addressNUP.Value),
-                            (ProtocolType)3);
+                            ProtocolType.Suprema);
             MessageBox.Show("Clock created successfully");
         }
 
@@ -132,9 +132,7 @@ namespace BRIRARIAClockDemo
         /// </summary>
         private void StartGetRecords()
         {
-            {
-                btnStartStopGetRecords.Text = "Stop Get Records";
-            }
+            btnStartStopGetRecords.Text = "Stop Get Records";
 
             // Each pass reads one record and then advances with NextRecord, so a record is shown
             // before it is moved past. If GetRecord throws, NextRecord is skipped and the same
@@ -340,7 +338,7 @@ namespace BRIRARIAClockDemo
                                                 connection,
                                                 (ProtocolType)protocolTypeCombobox.SelectedIndex,
                                                 Convert.ToInt32(addressNUP.Value),
-                                                (ProtocolType)3);
+                                                ProtocolType.Suprema);
             MessageBox.Show("Restaurant Clock created successfully");
         }
 
